@@ -5,6 +5,7 @@ using System.Configuration;
 using System.IO;
 using System.Xml;
 using AutoUpdateEx.Utils;
+using TouchCashier.WorkUtils.PublicStore;
 using System.Windows;
 using System.Linq;
 using System.Net;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using TouchCashier.ChildWindow.CashierAudit;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 
 namespace TouchCashier
 {

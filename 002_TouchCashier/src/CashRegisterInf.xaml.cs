@@ -19,6 +19,7 @@ using Newtonsoft.Json;
 using TouchCashier.Model;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.Peripheral;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier
 {

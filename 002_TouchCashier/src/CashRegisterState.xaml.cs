@@ -14,7 +14,6 @@ using TouchCashier.WorkUtils.Pay;
 using TouchCashier.WorkUtils.Other;
 using TouchCashier.ChildWindow.MobilePayQuery;
 using TouchCashier.WorkUtils.PublicStore;
-using TouchCashier.WorkUtils.DataBase.TableDao;
 using System.Threading;
 using System.Threading.Tasks;
 using PaymentType = TouchCashier.WorkUtils.Other.Enumeration.PaymentType;

@@ -12,7 +12,7 @@ using TouchCashier.ChildWindow.UserWindow;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.Audit;
 using TouchCashier.WorkUtils.Cloud;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.Print;
 using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.WorkUtils.ReportFrom;

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TouchCashier.Model;
 using TouchCashier.WorkUtils;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier
 {

@@ -19,7 +19,7 @@ using TouchCashier.WorkUtils.Audit;
 using TouchCashier.WorkUtils.Check;
 using TouchCashier.WorkUtils.Cloud;
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.Peripheral;
 using TouchCashier.WorkUtils.Pay;
 using TouchCashier.WorkUtils.PublicStore;
@@ -2087,7 +2087,7 @@ namespace TouchCashier
                     ((!string.IsNullOrWhiteSpace(p.Commodity_Main) && p.Commodity_Main.Split('|').Contains(_SalesPromotion.GoodsRows["commodity_barcode"].ToString())) ||
                     (!string.IsNullOrWhiteSpace(p.Commodity_Auxiliary) && p.Commodity_Auxiliary.Split('|').Contains(_SalesPromotion.GoodsRows["commodity_barcode"].ToString()))));
                     _RestateRow = PromotionSaleHelper.SalesPromotionCheck(_Model, _SalesPromotion.GoodsRows, ((DataView)Grid_CommoditySale.ItemsSource).Table, false);
-                    _RestateRow = SalesCommodity.KeyInputSale(_RestateRow, ((DataView)Grid_CommoditySale.ItemsSource).Table, false);
+                    _RestateRow = SalesCommodity.KeyInputSale(_RestateRow, ((DataView)Grid_CommoditySale.ItemsSource).Table, false, 1, IsMember, false);
                 }
             }
             #endregion

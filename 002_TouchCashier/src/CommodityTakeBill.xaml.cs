@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier
 {

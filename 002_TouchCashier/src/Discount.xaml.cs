@@ -8,7 +8,7 @@ using TouchCashier.Model;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.Pay;
 using System.Speech.Synthesis;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 
 namespace TouchCashier
 {

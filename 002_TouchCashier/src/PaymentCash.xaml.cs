@@ -1,4 +1,3 @@
-using ESPayAPI;
 using System;
 using System.Threading;
 using System.Collections.Generic;
@@ -12,13 +11,8 @@ using System.Text.RegularExpressions;
 using CL.IO.Zip;
 using BreakpointTransmission.Client;
 using Newtonsoft.Json;
-using TouchCashier.Models;
-using TouchCashier.Models.Enum;
-using TouchCashier.Utils;
-using TouchCashier.WorkUtils.ERP;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.PublicStore;
-using TouchCashier.Module.ThirdPay;
 
 namespace TouchCashier
 {

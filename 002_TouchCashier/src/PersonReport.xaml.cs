@@ -7,6 +7,7 @@ using System.Windows.Media;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.Print;
 using TouchCashier.WorkUtils.ReportFrom;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 namespace TouchCashier
 {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using TouchCashier.Model;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.PublicStore;
-using TouchCashier.WorkUtils.StaticStore;
 
 
 namespace TouchCashier.PosUserControl

@@ -1,5 +1,5 @@
 using libESPay.PayUtils;
-using libESPay.PayUtils.MobilePayConfig;
+using static libESPay.PayUtils.MobilePayConfig;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -16,10 +16,11 @@ using TouchCashier.Model.Config;
 using TouchCashier.Model.Endaccount;
 using TouchCashier.WorkUtils.Cloud;
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.WorkUtils.Peripheral;
 using TouchCashier.WorkUtils.Sales;
+using CommodityModel = TouchCashier.Model.CommodityModel;
 
 
 namespace TouchCashier.WorkUtils

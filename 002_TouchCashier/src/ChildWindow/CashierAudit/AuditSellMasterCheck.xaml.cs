@@ -9,6 +9,7 @@ using TouchCashier.Model;
 using TouchCashier.WorkUtils.Audit;
 using System.Windows.Threading;
 using System.Data;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier.ChildWindow.CashierAudit
 {

@@ -11,7 +11,7 @@ using TouchCashier.Model;
 using TouchCashier.Model.Other;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.Audit;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.WorkUtils.ReportFrom;
 

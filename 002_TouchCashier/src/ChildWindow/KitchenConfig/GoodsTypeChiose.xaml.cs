@@ -7,7 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TouchCashier.ChildWindow.KitchenConfig.UserControls;
 using TouchCashier.WorkUtils;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 
 namespace TouchCashier.ChildWindow.KitchenConfig
 {

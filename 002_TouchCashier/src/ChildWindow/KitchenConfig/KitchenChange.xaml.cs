@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TouchCashier.WorkUtils;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.Print;
 
 namespace TouchCashier.ChildWindow.KitchenConfig

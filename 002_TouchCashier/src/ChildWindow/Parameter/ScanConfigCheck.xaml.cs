@@ -29,12 +29,10 @@ using TouchCashier.WorkUtils.Other;
 using TouchCashier.WorkUtils.ReportFrom;
 using TouchCashier.WorkUtils.Peripheral;
 using TouchCashier.WorkUtils.Print;
-using TouchCashier.UserControls.ShoppingCart;
 using TouchCashier.Model;
 using TouchCashier.Model.Other;
-using TouchCashier.Model.Sale;
-using TouchCashier.Model.View;
 using TouchCashier.Model.Cloud;
+using ConfigurationModel = TouchCashier.Model.ConfigurationModel;
 
 namespace TouchCashier.ChildWindow.Parameter
 {

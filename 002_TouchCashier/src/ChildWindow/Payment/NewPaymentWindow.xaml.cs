@@ -11,7 +11,7 @@ using System.Windows.Threading;
 using TouchCashier.ChildWindow.UserWindow;
 using TouchCashier.Model;
 using TouchCashier.WorkUtils;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.Pay;
 using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.WorkUtils.Sales;

@@ -8,22 +8,9 @@ using System.Windows.Media;
 using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.ChildWindow.MobilePayQuery;
 using TouchCashier.Model.Pay;
-using TouchCashier.Model.WineryCard;
-using TouchCashier.PrintCtrl;
-using TouchCashier.Regular.Pay.New;
-using TouchCashier.Regular.Wsdl;
-using TouchCashier.VM.Pay.New;
 using TouchCashier.WorkUtils;
-using TouchCashier.WorkUtils.Alipay;
-using TouchCashier.WorkUtils.LocalData;
-using TouchCashier.WorkUtils.LocalData.CommonOperation;
-using TouchCashier.WorkUtils.LocalData.Mesg;
-using TouchCashier.WorkUtils.MobilePayServer;
-using TouchCashier.WorkUtils.OtherUtils;
 using TouchCashier.WorkUtils.Pay;
-using TouchCashier.WorkUtils.TogaCoalitionFlight;
-using TouchCashier.WorkUtils.WineryRelated;
-using TouchCashier.WorkUtils.ZZCard;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier.ChildWindow.Payment
 {

@@ -20,11 +20,9 @@ using System.Data.OleDb;
 using System.IO.Ports;
 
 using TouchCashier.WorkUtils;
-using TouchCashier.WorkUtils.UserInterface;
-using TouchCashier.WorkUtils.IO;
-using TouchCashier.WorkUtils.Net;
 using TouchCashier.Model.Other;
 using TouchCashier.WorkUtils.Other;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier.ChildWindow.ScanUpload
 {

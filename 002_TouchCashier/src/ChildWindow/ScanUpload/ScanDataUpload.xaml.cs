@@ -13,10 +13,9 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using TouchCashier.Model.ScanDataModel;
+using static TouchCashier.Model.ScanDataModel;
 using TouchCashier.Properties;
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.Json;
 
 namespace TouchCashier.ChildWindow.ScanUpload
 {

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Text.RegularExpressions;
 
 using TouchCashier.WorkUtils;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier.ChildWindow.UserWindow
 {

@@ -15,17 +15,10 @@ using System.Data.OleDb;
 using System.IO.Ports;
 
 using TouchCashier.WorkUtils;
-using TouchCashier.WorkUtils.RS232;
-using TouchCashier.WorkUtils.IO;
-using TouchCashier.WorkUtils.Timer;
-using TouchCashier.WorkUtils.LargeScreen;
-using TouchCashier.WorkUtils.Net;
 
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.UserInterface;
-using TouchCashier.WorkUtils.LineDisplay;
-using TouchCashier.WorkUtils.Detector;
 using System.Windows.Threading;
+using PublicStore = TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier.ChildWindow.UserWindow
 {

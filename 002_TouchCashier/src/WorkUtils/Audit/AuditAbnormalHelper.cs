@@ -1,8 +1,7 @@
 using System;
-using TouchCashier.Forms.CustomWindow;
 using TouchCashier.Model;
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier.WorkUtils.Audit

@@ -3,7 +3,7 @@ using System.Data;
 using System.Threading;
 using Newtonsoft.Json;
 using TouchCashier.Model.Cloud;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.PublicStore;
 
 namespace TouchCashier.WorkUtils.Cloud

@@ -8,7 +8,7 @@ using WebSocket4Net;
 using TouchCashier.Model.Cloud;
 using TouchCashier.Model.Other;
 using TouchCashier.WorkUtils.PublicStore;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.ReportFrom;
 using TouchCashier.WorkUtils.ZipFile;
 
@@ -150,7 +150,7 @@ namespace TouchCashier.WorkUtils.Cloud
                         WebServer.Send(feedbackMessageByte, 0, feedbackMessageByte.Length);
                         if (ServerMessageData.ConnectValue == "offlineMsg")
                         {
-                            string[] Arrays = ServerMessageData.Data.TableName.Split(",");
+                            string[] Arrays = ServerMessageData.Data.TableName.Split(',');
                             for (int i = 0; i < Arrays.Length; i++)
                             {
                                 if (Enum.TryParse(Arrays[i].Split(':')[0], out TableDataType Data_Type))

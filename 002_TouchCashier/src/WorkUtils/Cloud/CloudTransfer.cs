@@ -20,7 +20,7 @@ using TouchCashier.Model.Other;
 using TouchCashier.WorkUtils.ReportFrom;
 using TouchCashier.WorkUtils.ZipFile;
 using System.Globalization;
-using TouchCashier.Model.Cloud.Lease;
+using ConfigurationModel = TouchCashier.Model.Cloud.ConfigurationModel;
 using CommodityModel = TouchCashier.Model.Cloud.CommodityModel;
 using TableDataType = TouchCashier.WorkUtils.Other.Enumeration.TableDataType;
 using LoggerType = TouchCashier.WorkUtils.Other.Enumeration.LoggerType;

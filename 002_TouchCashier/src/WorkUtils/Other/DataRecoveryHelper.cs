@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using TouchCashier.WorkData;
 using System.IO;
 using TouchCashier.WorkUtils.PublicStore;
-using TouchCashier.WorkModels.TableModels;
-using WebDemo.WorkData;
 
 namespace TouchCashier.WorkUtils.Other
 {

@@ -2,13 +2,10 @@ using System.Data;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using TouchCashier.Model;
-using TouchCashier.Pages;
 using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.WorkUtils.Audit;
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.CustomLabel;
 using System.Windows;
-using DSPieceMethod;
 using System.Collections.Generic;
 using System;
 

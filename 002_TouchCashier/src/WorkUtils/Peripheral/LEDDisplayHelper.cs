@@ -1,5 +1,5 @@
 using System.IO.Ports;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 
 namespace TouchCashier.WorkUtils.Peripheral
 {

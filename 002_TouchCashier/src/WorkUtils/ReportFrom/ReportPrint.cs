@@ -5,7 +5,7 @@ namespace TouchCashier.WorkUtils.ReportFrom {
     using System.Security.Cryptography;
     using System.Threading;
     using TouchCashier.WorkUtils.Other;
-    using TouchCashier.WorkUtils.Other.Enumeration;
+    using static TouchCashier.WorkUtils.Other.Enumeration;
     using TouchCashier.WorkUtils.Print;
     using TouchCashier.WorkUtils.PublicStore;
     using Newtonsoft.Json;

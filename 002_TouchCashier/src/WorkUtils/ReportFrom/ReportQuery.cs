@@ -7,7 +7,7 @@ using TouchCashier.Model.Endaccount;
 using TouchCashier.Model.MobilePay;
 using TouchCashier.WorkUtils.Audit;
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.Pay;
 using TouchCashier.WorkUtils.Print;
 using TouchCashier.WorkUtils.PublicStore;

@@ -5,7 +5,7 @@ using System.Data;
 using System.Linq;
 using TouchCashier.Model;
 using TouchCashier.WorkUtils.Other;
-using TouchCashier.WorkUtils.Other.Enumeration;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.Pay;
 using TouchCashier.WorkUtils.PublicStore;
 

@@ -7,16 +7,17 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using TouchCashier.ChildWindow.Sales;
 using TouchCashier.ChildWindow.UserWindow;
 using TouchCashier.Common;
 using TouchCashier.Model;
 using TouchCashier.Model.Cloud;
 using TouchCashier.WorkUtils.Audit;
 using TouchCashier.WorkUtils.Other;
+using static TouchCashier.WorkUtils.Other.Enumeration;
 using TouchCashier.WorkUtils.Print;
 using TouchCashier.WorkUtils.Promotion;
 using TouchCashier.WorkUtils.PublicStore;
+using CommodityModel = TouchCashier.Model.CommodityModel;
 
 namespace TouchCashier.WorkUtils.Sales
 {

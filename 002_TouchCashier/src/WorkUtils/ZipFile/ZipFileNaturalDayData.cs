@@ -4,10 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using TouchCashier.WorkUtils.PublicStore;
-using TouchCashier.ConnectServer;
 using TouchCashier.WorkUtils;
-using TouchCashier.MainWindows;
-using TouchCashier.Models;
 using Newtonsoft.Json;
 using System.Data;
 using CL.IO.Zip;
@@ -15,25 +12,12 @@ using BreakpointTransmission.Client;
 using System.Windows.Threading;
 using System.Timers;
 using TouchCashier.Model.ZipFile;
-using libZPlay;
-using TouchCashier.Models.CloudLogin;
-using TouchCashier.Print;
-using TouchCashier.Windows;
-using TouchCashier.Models.Socket;
-using TouchCashier.WorkUtils.ThirdInterface.AliMobilePay;
-using TouchCashier.WorkUtils.ThirdInterface.Pay.Framework;
-using TouchCashier.Pages;
-using ESPayInterface;
-using TouchCashier.WorkUtils.ThirdInterface.HOFTPay;
 using System.Web;
 using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
-using TouchCashier.Models.LogModel;
-using TouchCashier.WorkUtils.ThirdInterface.ESMMobilePay;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
-using RealEstate.Log;
 
 namespace TouchCashier.WorkUtils.ZipFile
 {

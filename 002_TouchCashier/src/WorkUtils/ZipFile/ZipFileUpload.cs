@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using TouchCashier.WorkUtils.PublicStore;
-using TouchCashier.ConnectServer;
 using TouchCashier.WorkUtils;
-using TouchCashier.MainWindows;
-using TouchCashier.Models;
 using Newtonsoft.Json;
 using CL.IO.Zip;
 using BreakpointTransmission.Client;
@@ -15,20 +12,8 @@ using System.Timers;
 using TouchCashier.Model.ZipFile;
 using System.Threading;
 using System.Diagnostics;
-using libZPlay;
-using TouchCashier.Models.CloudLogin;
-using TouchCashier.Print;
-using TouchCashier.Windows;
-using TouchCashier.Models.Socket;
-using TouchCashier.WorkUtils.ThirdInterface.AliMobilePay;
-using TouchCashier.WorkUtils.ThirdInterface.Pay.Framework;
-using TouchCashier.Pages;
-using ESPayInterface;
-using TouchCashier.WorkUtils.ThirdInterface.HOFTPay;
 using System.Web;
 using System.Web.Script.Serialization;
-using TouchCashier.Models.LogModel;
-using TouchCashier.WorkUtils.ThirdInterface.ESMMobilePay;
 using System.Data.SqlClient;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
@@ -101,6 +86,7 @@ namespace TouchCashier.WorkUtils.ZipFile
                             try
                             {
                                 Header.M_Headers = new KeyValuePair<string, string>("x-app-name", HttpUtility.UrlEncode("AlsaRenPos"));
+                                breakpointUploader.RequestHeaders = new CreateRequestHeadersHandler();
                                 // The remote name prefix comes from the folder the zip sits in,
                                 // e.g. "PosDataFile_NaturalDay" or "PosDataFile_SystemLog".
                                 UploadStatus uploadStatus = breakpointUploader.Upload("PosDataFile_" + file_DataFile.Directory.Name,

@@ -1,0 +1,296 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+using libESPay;
+using libESPay.PayUtils;
+using Newtonsoft.Json.Linq;
+using TouchCashier.Model;
+using TouchCashier.WorkUtils;
+using TouchCashier.WorkUtils.Pay;
+using TouchCashier.WorkUtils.PublicStore;
+using static TouchCashier.WorkUtils.Other.Enumeration;
+
+namespace TouchCashier.ChildWindow.Payment
+{
+    /// <summary>
+    /// PaymentElectronic.xaml 的交互逻辑：扫付款码移动支付 / 扫会员码电子优惠券支付
+    /// </summary>
+    public partial class PaymentElectronic : Window
+    {
+        #region   对象实体
+
+        private static string LogFile => "移动支付日志_" + DateTime.Today.ToString("yyyy-MM-dd") + ".log";
+
+        /// <summary>待支付金额</summary>
+        private decimal UnPayAmount { get; }
+
+        /// <summary>支付类别：MobilePay移动支付，CouponVip电子优惠券</summary>
+        private PaymentType PaymentKind { get; }
+
+        /// <summary>商品详情</summary>
+        private DataTable CommodityTable { get; }
+
+        /// <summary>辅助服务（副屏）</summary>
+        private Auxiliary PayAuxiliary { get; }
+
+        /// <summary>收银员在等待支付结果时取消</summary>
+        private volatile bool IsCancelWait;
+
+        /// <summary>支付方式（微信/支付宝/云闪付）</summary>
+        public PaymentType PayType { get; set; }
+
+        /// <summary>本次支付金额</summary>
+        public decimal PayAmount { get; set; }
+
+        /// <summary>付款码类型</summary>
+        public PaymentCodeType PaymentCodeType { get; set; }
+
+        /// <summary>移动支付交易码</summary>
+        public string MobilePayCode { get; set; }
+
+        /// <summary>移动支付交易日期</summary>
+        public DateTime MobilePayDate { get; set; }
+
+        /// <summary>支付状态</summary>
+        public PayState MobilePayState { get; set; }
+
+        public string ResultCode { get; set; }
+        public string ResultTradeNo { get; set; }
+        public string ResultTradeNum { get; set; }
+        public string ResultDesc { get; set; }
+
+        /// <summary>会员（电子优惠券）支付结果</summary>
+        public Resultobject MemberResultobject { get; set; }
+
+        /// <summary>会员订单已生成，取消收银时须撤销</summary>
+        public bool IsCancelPay { get; set; }
+
+        /// <summary>电子优惠券下单码</summary>
+        public string CouponOrderCode { get; set; }
+
+        public string MemberCard { get; set; }
+        public string MemberId { get; set; }
+        #endregion
+
+        /// <param name="payAmount">已支付金额</param>
+        /// <param name="totalAmount">应付款</param>
+        /// <param name="paymentType">MobilePay或CouponVip</param>
+        public PaymentElectronic(decimal payAmount, decimal totalAmount, PaymentType paymentType, DataTable commodityTable, PayAmountModel paymentDetail, Auxiliary payAuxiliary)
+        {
+            InitializeComponent();
+            UnPayAmount = totalAmount - payAmount;
+            PaymentKind = paymentType;
+            CommodityTable = commodityTable;
+            PayAuxiliary = payAuxiliary;
+            txtTitle.Text = paymentType == PaymentType.CouponVip ? "电子优惠券" : "移动支付";
+            Txtreceivable.Text = totalAmount.ToString("F2");
+            Txtdiscount.Text = payAmount.ToString("F2");
+            txt_price.Text = UnPayAmount.ToString("F2");
+        }
+
+        #region   页面事件
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            LocalConfig.Watch_MobilePay = Stopwatch.StartNew();
+            ShowMessage(PaymentKind == PaymentType.CouponVip ? "请扫描会员码或电子优惠券码" : "请扫描顾客付款码", "#FF0000");
+            TxtPay.Focus();
+        }
+
+        private void TxtPay_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Return || !TxtPay.IsEnabled)
+                return;
+            string payCode = TxtPay.Text.Trim();
+            PaymentCodeType = PayFlowHelper.CheckPayType(payCode);
+            bool isMember = PaymentCodeType == PaymentCodeType.MemberCoupon || PaymentCodeType == PaymentCodeType.MemberECodeNew || PaymentCodeType == PaymentCodeType.MemberECodeOld;
+            // 移动支付只收微信/支付宝/云闪付付款码，电子优惠券只收会员码
+            if (PaymentCodeType == PaymentCodeType.ErrorCode || isMember != (PaymentKind == PaymentType.CouponVip))
+            {
+                ShowMessage("无效的" + (PaymentKind == PaymentType.CouponVip ? "会员码" : "付款码") + "，请重新扫描", "#FF0000");
+                TxtPay.Text = "";
+                return;
+            }
+            TxtPay.IsEnabled = false;
+            IsCancelWait = false;
+            WaitMesg("正在支付，请稍候...", Visibility.Visible);
+            PayAuxiliary?.GetMemberPayStyle("wait", "");
+            new Thread(() =>
+            {
+                bool paid = false;
+                try
+                {
+                    paid = isMember ? CouponPayment(payCode) : BarcodePayment(payCode);
+                }
+                catch (Exception ex)
+                {
+                    ResultDesc = ex.Message;
+                    LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】支付异常。原因：{ex.Message}");
+                }
+                Dispatcher.Invoke(() => PayFinish(paid));
+            }) { IsBackground = true }.Start();
+        }
+
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Escape)
+                CloseButton_Click(btnReturn, null);
+            if (e.SystemKey == Key.F4)
+                e.Handled = true;
+        }
+
+        /// <summary>
+        /// 取消：支付进行中只标记取消，待支付线程结束后关闭
+        /// </summary>
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (!TxtPay.IsEnabled)
+            {
+                IsCancelWait = true;
+                txtMesg.Text = "正在取消，请稍候...";
+                return;
+            }
+            LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】收银员人工取消了{txtTitle.Text}操作。");
+            DialogResult = false;
+            Close();
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            if (DialogResult != true)
+                PayAuxiliary?.GetMemberPayStyle("close", "");
+        }
+        #endregion
+
+        #region   支付方法
+        /// <summary>
+        /// 付款码支付（工作线程）：先生成移动支付记录，平台未确认时轮询结果，失败则记为未完成
+        /// </summary>
+        private bool BarcodePayment(string authCode)
+        {
+            MobilePayOperators operators = LocalConfig.MobilePayChannel;
+            PayType = PaymentCodeType == PaymentCodeType.Wechat ? PaymentType.Wechat : PaymentCodeType == PaymentCodeType.Alipay ? PaymentType.Alipay : PaymentType.Unionpay;
+            MobilePayDate = DateTime.Now;
+            MobilePayCode = LocalConfig.Code_ServerPart + LocalConfig.Code_Shop + LocalConfig.Code_Machine.PadLeft(4, '0') + MobilePayDate.ToString("yyyyMMddHHmmss");
+            LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】移动支付订单【{MobilePayCode}】发起{PayType}付款，金额：{UnPayAmount:F2}元。");
+            JObject result;
+            try
+            {
+                if (!PayMobileHelper.InsertMobilePay(MobilePayCode, MobilePayDate, 1000, PayType.ToString().ToUpper(), UnPayAmount, operators, null) ||
+                    !PayMobileHelper.InsertMobilePaySell(MobilePayCode, CommodityTable))
+                    throw new Exception("移动支付记录保存失败");
+                MobilePayConfig.PayMerchant merchant = LocalConfig.MobilePayMerchantList[operators];
+                result = JObject.Parse(ESPayService.ESTPayBarcode(operators, merchant, MobilePayCode, authCode, UnPayAmount.ToString("F2"), LocalConfig.IsProxyMobilePay));
+                // 顾客输入密码期间平台未确认，每3秒查询一次，最多1分钟，收银员可取消
+                for (int i = 20; result["result_code"].ToString() != "100" && i > 0 && !IsCancelWait; i--)
+                {
+                    string waitText = $"等待顾客付款 {i * 3} 秒";
+                    Dispatcher.BeginInvoke(new Action(() => txtTime.Text = waitText));
+                    Thread.Sleep(3000);
+                    result = JObject.Parse(ESPayService.ESTPayQuery(operators, merchant, MobilePayCode, LocalConfig.IsProxyMobilePay));
+                }
+            }
+            catch (Exception ex)
+            {
+                // 未得到平台应答：结果码-1，待核对时重新查询
+                result = new JObject { ["result_code"] = "-1", ["trade_no"] = "", ["trade_num"] = "", ["result_desc"] = ex.Message };
+            }
+            ResultCode = result["result_code"].ToString();
+            ResultTradeNo = result["trade_no"].ToString();
+            ResultTradeNum = result["trade_num"].ToString();
+            ResultDesc = result["result_desc"].ToString();
+            LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】移动支付订单【{MobilePayCode}】返回值：状态[{ResultCode}]，说明[{ResultDesc}]。");
+            if (ResultCode == "100")
+            {
+                PayAmount = UnPayAmount;
+                MobilePayState = PayState.支付成功;
+                return true;
+            }
+            PayMobileHelper.UpdateMobilePay(MobilePayCode, -1, int.TryParse(ResultCode, out int code) ? code : -1, ResultTradeNo, ResultTradeNum, ResultDesc);
+            return false;
+        }
+
+        /// <summary>
+        /// 会员码 / 电子优惠券支付（工作线程）：100为优惠券+会员支付，300为仅使用优惠券
+        /// </summary>
+        private bool CouponPayment(string memberCode)
+        {
+            CouponOrderCode = LocalConfig.Code_ServerPart + LocalConfig.Code_Shop + LocalConfig.Code_Machine.PadLeft(4, '0') + DateTime.Now.ToString("yyyyMMddHHmmss");
+            MemberPayResultModel result = PayMemberHelper.MemberCouponPay(CouponOrderCode, UnPayAmount, memberCode);
+            ResultCode = result.Result_Code;
+            ResultDesc = result.Result_Desc;
+            LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】电子优惠券订单【{CouponOrderCode}】返回值：状态[{ResultCode}]，说明[{ResultDesc}]。");
+            if ((ResultCode != "100" && ResultCode != "300") || result.Result_Data == null)
+                return false;
+            ResultData data = result.Result_Data;
+            MemberResultobject = new Resultobject
+            {
+                ResultCode = ResultCode,
+                ResultDesc = ResultDesc,
+                ConsumptionRecordId = data.ConsumptionRecord_ID,
+                CouponId = data.CouponId,
+                CouponSendId = data.CouponSendId,
+                CouponCode = data.CouponCode ?? data.CouponId.ToString(),
+                CouponName = data.CouponName,
+                CouponText = data.CouponText,
+                OrderAmount = UnPayAmount,
+                CouponAmount = data.Coupon_Amount,
+                UsedAmount = data.Used_Amount,
+                PayAmount = ResultCode == "100" ? data.Fact_Amount : 0,
+                FactAmount = data.Fact_Amount,
+                CurrentPoint = data.Current_Point
+            };
+            MemberId = data.Membership_ID.ToString();
+            MemberCard = data.Membership_Card ?? memberCode;
+            IsCancelPay = true;
+            return true;
+        }
+
+        /// <summary>
+        /// 支付线程结束（界面线程）
+        /// </summary>
+        private void PayFinish(bool paid)
+        {
+            WaitMesg("", Visibility.Collapsed);
+            if (paid)
+            {
+                DialogResult = true;
+                Close();
+                return;
+            }
+            PayAuxiliary?.GetMemberPayStyle("fail", "支付失败");
+            if (IsCancelWait)
+            {
+                LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】收银员在等待支付结果时取消了{txtTitle.Text}操作。");
+                DialogResult = false;
+                Close();
+                return;
+            }
+            ShowMessage("支付失败：" + ResultDesc + "\n请重新扫描", "#FF0000");
+            TxtPay.Text = "";
+            TxtPay.IsEnabled = true;
+            TxtPay.Focus();
+        }
+
+        private void WaitMesg(string message, Visibility visibility)
+        {
+            txtMesg.Text = message;
+            txtTime.Text = "";
+            gridWaitMesg.Visibility = visibility;
+            if (visibility == Visibility.Visible)
+                LoadControl.StartStoryboard();
+            else
+                LoadControl.StopStoryboard();
+        }
+
+        private void ShowMessage(string message, string colortxt)
+        {
+            State.Text = message;
+            State.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colortxt));
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+
+namespace TouchCashier.ChildWindow.ScanUpload
+{
+    /// <summary>
+    /// 扫码上传二维码：二维码图片及其数据类型、截止时间
+    /// </summary>
+    public partial class ScanIcon : UserControl
+    {
+        public ScanIcon(string time, string type, System.Drawing.Bitmap qrCode)
+        {
+            InitializeComponent();
+            imgQrCode.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(qrCode.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            txtInfo.Text = "【" + type + "】" + time;
+        }
+    }
+}

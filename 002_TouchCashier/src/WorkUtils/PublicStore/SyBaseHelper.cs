@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Globalization;
+using iAnywhere.Data.SQLAnywhere;
+
+namespace TouchCashier.WorkUtils.PublicStore
+{
+    /// <summary>
+    /// 本地SQL Anywhere数据库(hydb)访问帮助类，每次调用使用独立的连接
+    /// </summary>
+    public static class SyBaseHelper
+    {
+        /// <summary>
+        /// SQL值类型
+        /// </summary>
+        public enum CheckType { String, Decimal, DateTime }
+
+        /// <summary>
+        /// 连接字符串：取配置项ConnectionString，{HostName}替换为本机主机名(即dbsrv12 -n 启动的服务名)
+        /// </summary>
+        private static readonly string ConnectionString =
+            (ConfigurationManager.AppSettings["ConnectionString"] ?? "ENG={HostName};DBN=hydb;UID=dba;PWD=sql")
+            .Replace("{HostName}", System.Net.Dns.GetHostName());
+
+        /// <summary>
+        /// 测试数据库能否连接，失败返回false
+        /// </summary>
+        public static bool TestConnect()
+        {
+            try
+            {
+                using (var conn = new SAConnection(ConnectionString))
+                {
+                    conn.Open();
+                    return true;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 执行SQL并返回结果集；非查询语句返回不含表的DataSet
+        /// </summary>
+        public static DataSet QueryOdbc(string sql)
+        {
+            using (var conn = new SAConnection(ConnectionString))
+            {
+                var dataSet = new DataSet();
+                new SADataAdapter(sql, conn).Fill(dataSet);
+                return dataSet;
+            }
+        }
+
+        /// <summary>
+        /// 执行单条SQL，返回影响的行数
+        /// </summary>
+        public static int ExecuteSqlTran(string sql)
+        {
+            using (var conn = new SAConnection(ConnectionString))
+            {
+                conn.Open();
+                return new SACommand(sql, conn).ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// 在同一事务中执行多条SQL：全部成功则提交，任一失败则回滚并抛出异常
+        /// </summary>
+        public static int ExecuteSqlTran(List<string> sqlList)
+        {
+            using (var conn = new SAConnection(ConnectionString))
+            {
+                conn.Open();
+                SATransaction tran = conn.BeginTransaction();
+                try
+                {
+                    int rows = 0;
+                    foreach (string sql in sqlList)
+                    {
+                        rows += new SACommand(sql, conn, tran).ExecuteNonQuery();
+                    }
+                    tran.Commit();
+                    return rows;
+                }
+                catch
+                {
+                    tran.Rollback();
+                    throw;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 把值转为可直接拼入SQL的常量：字符串加引号，数值校验后原样，日期转为'yyyy-MM-dd HH:mm:ss'；空值或无效值返回NULL
+        /// </summary>
+        public static string DataValueCheck(string value, CheckType checkType)
+        {
+            if (string.IsNullOrWhiteSpace(value))
+            {
+                return "NULL";
+            }
+            switch (checkType)
+            {
+                case CheckType.Decimal:
+                    return decimal.TryParse(value, NumberStyles.Number, CultureInfo.CurrentCulture, out decimal number) ||
+                        decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out number)
+                        ? number.ToString(CultureInfo.InvariantCulture) : "NULL";
+                case CheckType.DateTime:
+                    return DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime date) ||
+                        DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
+                        ? "'" + date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'" : "NULL";
+                default:
+                    return "'" + value.Replace("'", "''") + "'";
+            }
+        }
+    }
+}
