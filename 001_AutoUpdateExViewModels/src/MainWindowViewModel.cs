@@ -369,7 +369,8 @@ namespace AutoUpdateEx.ViewModels
                     webClient.DownloadProgressChanged += (s, args) => {
                         // 获取当前文件名称
                         string inner_FileName = str_FileName.Substring(str_FileName.LastIndexOf("\\") + 1);
-                        inner_FileName = inner_FileName.Substring(0, inner_FileName.LastIndexOf(".rar"));
+                        if (inner_FileName.EndsWith(".rar", true, null))
+                            inner_FileName = inner_FileName.Substring(0, inner_FileName.LastIndexOf(".rar"));
                         // 更新进度
                         this.ProgressList[str_FileName] = args.ProgressPercentage;
                         this.Message = "正在下载更新：" + inner_FileName + "(" + FileHelper.ConvertSize(args.BytesReceived) + "/" + FileHelper.ConvertSize(args.TotalBytesToReceive) + ")";
