@@ -171,11 +171,12 @@ namespace TouchCashier.Tests
             const string eCode = "88013030304264830304335";
             Assert.Equal(PaymentCodeType.MemberECodeNew, PayFlowHelper.CheckPayType(eCode));
             Assert.Equal("00000012345", PayMemberHelper.ECodeToDecode(eCode, DecodeType.MemberORCoupon));
-            var requests = new List<string>();
             MemberPayResultModel result;
-            using (Proxy("{\"Result_Code\":100,\"Result_Desc\":\"成功\",\"Result_Data\":{\"memberShipId\":12345,\"couponName\":\"满30减5\",\"couponAmount\":5,\"factAmount\":25}}", requests))
+            List<string> requests;
+            using (var proxy = Proxy("{\"Result_Code\":100,\"Result_Desc\":\"成功\",\"Result_Data\":{\"memberShipId\":12345,\"couponName\":\"满30减5\",\"couponAmount\":5,\"factAmount\":25}}"))
             {
                 result = PayMemberHelper.MemberCouponPay("C1", 30m, eCode);
+                requests = proxy.Received.Select(r => r.Text).ToList();
             }
 
             Assert.Equal("100", result.Result_Code);
@@ -242,32 +243,15 @@ namespace TouchCashier.Tests
                 Till.Query("Select Abnormality_Type From T_YsAbnormality").AsEnumerable().Select(r => r[0]).ToArray());
         }
 
-        /// <summary>本地代理服务（Service.asmx）替身：WSDL给出命名空间，UploadSeller返回测试给定的应答，并记下请求</summary>
-        static IDisposable Proxy(string answer, List<string> requests)
+        /// <summary>本地代理服务（Service.asmx）替身：WSDL给出命名空间，UploadSeller返回测试给定的应答</summary>
+        static TestCloudServer Proxy(string answer)
         {
-            int port = Till.FreePort();
+            var proxy = new TestCloudServer(r => r.HttpMethod == "GET" ? "<definitions targetNamespace=\"http://tempuri.org/\"/>"
+                : "<Envelope><Body><UploadSellerResponse xmlns=\"http://tempuri.org/\"><UploadSellerResult>" + SecurityElement.Escape(answer)
+                    + "</UploadSellerResult></UploadSellerResponse></Body></Envelope>");
             LocalConfig.ServerIp = "127.0.0.1";
-            LocalConfig.ServicePort = port.ToString();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            Task.Run(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch { return; }
-                    lock (requests) requests.Add(new StreamReader(context.Request.InputStream).ReadToEnd());
-                    string xml = context.Request.HttpMethod == "GET" ? "<definitions targetNamespace=\"http://tempuri.org/\"/>"
-                        : "<Envelope><Body><UploadSellerResponse xmlns=\"http://tempuri.org/\"><UploadSellerResult>" + SecurityElement.Escape(answer)
-                            + "</UploadSellerResult></UploadSellerResponse></Body></Envelope>";
-                    byte[] data = System.Text.Encoding.UTF8.GetBytes(xml);
-                    context.Response.ContentType = "text/xml; charset=utf-8";
-                    context.Response.OutputStream.Write(data, 0, data.Length);
-                    context.Response.Close();
-                }
-            });
-            return listener;
+            LocalConfig.ServicePort = new Uri(proxy.Uri).Port.ToString();
+            return proxy;
         }
     }
 }

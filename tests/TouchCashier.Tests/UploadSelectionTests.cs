@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.WorkUtils.ZipFile;
@@ -49,24 +49,11 @@ namespace TouchCashier.Tests
         /// <summary>以 127.0.0.1 上的上传服务运行 UploadDataZipFile，返回收到的 (X-Remote-Name, X-File-Name, x-app-name)</summary>
         static List<string[]> Upload(ref string log, bool expected = true)
         {
-            var received = new List<string[]>();
-            var server = new HttpListener();
-            string url = $"http://127.0.0.1:{Till.FreePort()}/PosDataUpload/";
-            server.Prefixes.Add(url);
-            server.Start();
-            Task.Run(() =>
+            using (var server = new TestCloudServer(r => ""))
             {
-                while (server.IsListening)
-                {
-                    HttpListenerContext context = server.GetContext();
-                    lock (received) received.Add(new[] { context.Request.Headers["X-Remote-Name"], context.Request.Headers["X-File-Name"], context.Request.Headers["x-app-name"] });
-                    context.Request.InputStream.CopyTo(Stream.Null);
-                    context.Response.Close();
-                }
-            });
-            try { Assert.Equal(expected, ZipFileUpload.UploadDataZipFile(url, ref log)); }
-            finally { server.Close(); }
-            return received;
+                Assert.Equal(expected, ZipFileUpload.UploadDataZipFile(server.Uri + "/PosDataUpload/", ref log));
+                return server.Received.Select(r => new[] { r.Http.Headers["X-Remote-Name"], r.Http.Headers["X-File-Name"], r.Http.Headers["x-app-name"] }).ToList();
+            }
         }
 
         [Fact]

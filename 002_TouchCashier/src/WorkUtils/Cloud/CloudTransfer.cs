@@ -1635,9 +1635,7 @@ namespace TouchCashier.WorkUtils.Cloud
                 //【成功下发】【下发结果为空不显示】【下发结果异常或其他原因也不显示+日志】
                 if (resultData.Result_Code == 100)
                 {
-                    // This clears the pending marker for IssueMobileConfigToMachine on any
-                    // successful reply from the online-bill API.
-                    LocalConfig.TableDataTypeList.TryRemove(TableDataType.IssueMobileConfigToMachine, out _);
+                    LocalConfig.TableDataTypeList.TryRemove(TableDataType.IssueOnlineBillToMachine, out _);
                     if (resultData.Result_Data != null && resultData.Result_Data.SaleBill_ID.HasValue)
                     {
                         bool isSuccess = SaveOnlineBill(resultData.Result_Data, ref messageLog);
