@@ -55,13 +55,11 @@ namespace TouchCashier
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             TxtEndPerson.Text = LocalConfig.Code_SellWorker;
-            string where = $@"ServerpartCode = {SyBaseHelper.DataValueCheck(LocalConfig.Code_ServerPart, SyBaseHelper.CheckType.String)} And 
-                ShopCode = {SyBaseHelper.DataValueCheck(LocalConfig.Code_Shop, SyBaseHelper.CheckType.String)} And 
-                MachineCode = {SyBaseHelper.DataValueCheck(LocalConfig.Code_Machine, SyBaseHelper.CheckType.String)}";
+            const string where = "ServerpartCode = ? And ShopCode = ? And MachineCode = ?";
             try
             {
                 DataTable dtEndaccount = SyBaseHelper.QueryOdbc($@"Select StartDate From T_Endaccount_New 
-                    Where {where} And Endaccount_Type = 1 And EndDate Is Null").Tables[0];
+                    Where {where} And Endaccount_Type = 1 And EndDate Is Null", LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine).Tables[0];
                 if (dtEndaccount.Rows.Count == 0)
                 {
                     TxtMessage.Text = "当前没有未结账的账期。";
@@ -74,7 +72,8 @@ namespace TouchCashier
                 DataRow sale = SyBaseHelper.QueryOdbc($@"Select Count(*) As Ticket_Count,
                         IsNull(Sum(SellMaster_Amount),0) As Total_Amount,
                         IsNull(Sum(Case When Payment_Type = 1000 Then Cash_Amount Else 0 End),0) As CashPay
-                    From T_YsSellMaster Where {where} And SellMaster_Date >= {startDate:yyyyMMddHHmmss}").Tables[0].Rows[0];
+                    From T_YsSellMaster Where {where} And SellMaster_Date >= ?", LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine,
+                    long.Parse(startDate.ToString("yyyyMMddHHmmss"))).Tables[0].Rows[0];
                 TotalAmount = Convert.ToDecimal(sale["Total_Amount"]);
                 CheckLogin.CheckPersonsell("", out string personCode);
                 TxtSummary.Text = $"账期开始：{startDate:yyyy/MM/dd HH:mm:ss}\n" +

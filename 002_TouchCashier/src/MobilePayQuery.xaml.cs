@@ -36,15 +36,12 @@ namespace TouchCashier
         {
             try
             {
-                DataTable table = SyBaseHelper.QueryOdbc(string.Format(@"Select MobilePay_Code,MobilePay_Date,MobilePay_Type,
+                DataTable table = SyBaseHelper.QueryOdbc(@"Select MobilePay_Code,MobilePay_Date,MobilePay_Type,
                         MobilePay_PaymentType,MobilePay_Amount,MobilePay_State,Result_Code,Result_Desc 
                     From T_YsMobilePay 
-                    Where ServerpartCode = {0} And ShopCode = {1} And MachineCode = {2} And MobilePay_Date >= {3} 
-                    Order By MobilePay_Date Desc",
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_ServerPart, SyBaseHelper.CheckType.String),
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_Shop, SyBaseHelper.CheckType.String),
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_Machine, SyBaseHelper.CheckType.String),
-                    StartDate.ToString("yyyyMMddHHmmss"))).Tables[0];
+                    Where ServerpartCode = ? And ShopCode = ? And MachineCode = ? And MobilePay_Date >= ? 
+                    Order By MobilePay_Date Desc", LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine,
+                    long.Parse(StartDate.ToString("yyyyMMddHHmmss"))).Tables[0];
                 table.Columns.Add("PayTime");
                 table.Columns.Add("StateName");
                 int unfinished = 0;

@@ -97,8 +97,8 @@ namespace TouchCashier
                         percent => Dispatcher.BeginInvoke(new Action(() => pbAccept.Value = percent)));
                     foreach (DataRow row in orders.Rows)
                     {
-                        DataTable sale = SyBaseHelper.QueryOdbc("Select SellMaster_Code From T_YsSellMaster Where Merchant_Order = " +
-                            SyBaseHelper.DataValueCheck(row["SALEBILL_CODE"].ToString(), SyBaseHelper.CheckType.String)).Tables[0];
+                        DataTable sale = SyBaseHelper.QueryOdbc("Select SellMaster_Code From T_YsSellMaster Where Merchant_Order = ?",
+                            row["SALEBILL_CODE"].ToString()).Tables[0];
                         if (sale.Rows.Count == 0) continue;
                         acceptCount++;
                         ReportPrint.PrintTicke(sale.Rows[0]["SellMaster_Code"].ToString(), 1, false, row, true);

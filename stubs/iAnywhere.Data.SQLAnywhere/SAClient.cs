@@ -63,13 +63,25 @@ namespace iAnywhere.Data.SQLAnywhere
                 m.Groups["chr"].Success ? "VARCHAR(" : m.Value), connection.Odbc, transaction?.Odbc);
         }
 
+        public SAParameterCollection Parameters => new SAParameterCollection(Odbc.Parameters);
+
         public int ExecuteNonQuery() => Odbc.ExecuteNonQuery();
+    }
+
+    // Values of the "?" markers, bound by position.
+    public sealed class SAParameterCollection
+    {
+        private readonly OdbcParameterCollection odbc;
+
+        internal SAParameterCollection(OdbcParameterCollection odbc) => this.odbc = odbc;
+
+        public void AddWithValue(string parameterName, object value) => odbc.AddWithValue(parameterName, value);
     }
 
     public sealed class SADataAdapter
     {
         private readonly string selectText;
-        private readonly SACommand command;
+        public SACommand SelectCommand { get; }
 
         private static readonly Regex Literal = new Regex(@"'(?:[^']|'')*'");
         private static readonly Regex Select = new Regex(@"\bSELECT\s+(?:DISTINCT\s+)?", RegexOptions.IgnoreCase);
@@ -79,14 +91,14 @@ namespace iAnywhere.Data.SQLAnywhere
         public SADataAdapter(string selectCommandText, SAConnection selectConnection)
         {
             selectText = selectCommandText;
-            command = new SACommand(selectCommandText, selectConnection);
+            SelectCommand = new SACommand(selectCommandText, selectConnection);
         }
 
         // PostgreSQL lower-cases result column names; SQL Anywhere keeps the spelling of the select list
         // (alias, or the name after the last "."). Columns not named there (SELECT *) become upper case.
         public int Fill(DataSet dataSet)
         {
-            int rows = new OdbcDataAdapter(command.Odbc).Fill(dataSet);
+            int rows = new OdbcDataAdapter(SelectCommand.Odbc).Fill(dataSet);
             Dictionary<string, string> names = SelectListNames(selectText);
             foreach (DataTable table in dataSet.Tables)
             {

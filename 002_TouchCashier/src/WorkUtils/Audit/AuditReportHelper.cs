@@ -23,7 +23,7 @@ namespace TouchCashier.WorkUtils.Audit
             try
             {
                 // 前10列依次对应账单的笔数、数量、金额、优惠、现金、银行卡、会员、券类、移动支付、内采
-                DataRow total = SyBaseHelper.QueryOdbc($@"Select Count(A.SellMaster_Code) As Ticket_Count,
+                DataRow total = SyBaseHelper.QueryOdbc(@"Select Count(A.SellMaster_Code) As Ticket_Count,
                         IsNull(Sum(A.SellMaster_Count),0) As Total_Count,
                         IsNull(Sum(A.SellMaster_Amount),0) As Total_Amount,
                         IsNull(Sum(A.SellMaster_OffPrice),0) As Total_OffAmount,
@@ -38,8 +38,9 @@ namespace TouchCashier.WorkUtils.Audit
                         IsNull(Sum(Case When B.MobilePay_PaymentType = 'UNIONPAY' Then B.MobilePay_Amount Else 0 End),0) As Unionpay,
                         IsNull(Sum(Case When A.SellMaster_Type = 1030 Then A.SellMaster_Amount Else 0 End),0) As OnlinePay
                     From T_YsSellMaster A Left Join T_YsMobilePay B On A.SellMaster_Code = B.MobilePay_Code
-                    Where {MachineFilter("A.")} And 
-                        A.SellMaster_Date >= {startDate:yyyyMMddHHmmss} And A.SellMaster_Date <= {endDate:yyyyMMddHHmmss}").Tables[0].ConvertTableDataType().Rows[0];
+                    Where A.ServerpartCode = ? And A.ShopCode = ? And A.MachineCode = ? And A.SellMaster_Date >= ? And A.SellMaster_Date <= ?",
+                    LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine, long.Parse(startDate.ToString("yyyyMMddHHmmss")),
+                    long.Parse(endDate.ToString("yyyyMMddHHmmss"))).Tables[0].ConvertTableDataType().Rows[0];
                 string paymentDetails = string.Format("WECHATPAY:{0},ALIPAY:{1},UNIONPAY:{2},ONLINEPAY:{3}", total["Wechat"], total["Alipay"], total["Unionpay"], total["OnlinePay"]);
                 return InsertEndaccount(endAccountCode, startDate, endDate, auditCode, 5, auditMoney, paymentDetails,
                     LocalConfig.Code_SellWorker, LocalConfig.Name_SellWorker, total.ItemArray.Take(10).Cast<decimal>().ToArray());
@@ -58,8 +59,8 @@ namespace TouchCashier.WorkUtils.Audit
         {
             try
             {
-                return SyBaseHelper.ExecuteSqlTran($@"Update T_Endaccount_New Set Replenish_Amount = IsNull(Replenish_Amount,0) + {Sql(replenishAmount)} 
-                    Where Endaccount_Code = {Sql(endAccountCode)}") > 0;
+                return SyBaseHelper.ExecuteSqlTran(@"Update T_Endaccount_New Set Replenish_Amount = IsNull(Replenish_Amount,0) + ? 
+                    Where Endaccount_Code = ?", replenishAmount, endAccountCode) > 0;
             }
             catch (Exception ex)
             {
@@ -100,13 +101,13 @@ namespace TouchCashier.WorkUtils.Audit
         /// </summary>
         public static DataTable AuditCashWorkerReport(DateTime endTime)
         {
-            return SyBaseHelper.QueryOdbc($@"Select SellWorker_Code,Max(SellWorker_Name) As SellWorker_Name,
+            return SyBaseHelper.QueryOdbc(@"Select SellWorker_Code,Max(SellWorker_Name) As SellWorker_Name,
                     Count(SellMaster_Code) As Ticket_Count,IsNull(Sum(SellMaster_Amount),0) As Total_Amount,
                     IsNull(Sum(Case When Payment_Type = 1000 Then Cash_Amount Else 0 End),0) As CashPay
                 From T_YsSellMaster
-                Where {MachineFilter("")} And 
-                    SellMaster_Date >= {LocalConfig.Date_EndAccountStart:yyyyMMddHHmmss} And SellMaster_Date <= {endTime:yyyyMMddHHmmss}
-                Group By SellWorker_Code Order By SellWorker_Code").Tables[0].ConvertTableDataType();
+                Where ServerpartCode = ? And ShopCode = ? And MachineCode = ? And SellMaster_Date >= ? And SellMaster_Date <= ?
+                Group By SellWorker_Code Order By SellWorker_Code", LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine,
+                long.Parse(LocalConfig.Date_EndAccountStart.ToString("yyyyMMddHHmmss")), long.Parse(endTime.ToString("yyyyMMddHHmmss"))).Tables[0].ConvertTableDataType();
         }
 
         /// <summary>
@@ -116,14 +117,15 @@ namespace TouchCashier.WorkUtils.Audit
             decimal contributionAmount, string paymentDetails, string cashierCode, string cashierName, params decimal[] amounts)
         {
             int endAccountId = LocalConfig.CreateNextSequence("T_Endaccount_New", "Endaccount_ID");
-            int rows = SyBaseHelper.ExecuteSqlTran($@"Insert Into T_Endaccount_New (Endaccount_ID,Endaccount_Code,StartDate,EndDate,
+            // 起止时间精确到秒（同备份）
+            object[] values = new object[] { endAccountId, endAccountCode, startDate.AddTicks(-startDate.Ticks % TimeSpan.TicksPerSecond),
+                endDate.AddTicks(-endDate.Ticks % TimeSpan.TicksPerSecond), LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine, endPersonCode }
+                .Concat(amounts.Cast<object>()).Concat(new object[] { contributionAmount, paymentDetails, endAccountType, cashierCode, cashierName }).ToArray();
+            int rows = SyBaseHelper.ExecuteSqlTran(@"Insert Into T_Endaccount_New (Endaccount_ID,Endaccount_Code,StartDate,EndDate,
                     ServerpartCode,ShopCode,MachineCode,EndPerson_Code,Ticket_Count,Total_Count,Total_Amount,Total_OffAmount,
                     CashPay,BankPay,MemberPay,CouponPay,MobilePay,InternalPay,Contribution_Amount,Payment_Details,
                     Endaccount_Type,Cashier_Code,Cashier_Name,Transfer_State)
-                Values ({endAccountId},{Sql(endAccountCode)},{Sql(startDate)},{Sql(endDate)},
-                    {Sql(LocalConfig.Code_ServerPart)},{Sql(LocalConfig.Code_Shop)},{Sql(LocalConfig.Code_Machine)},{Sql(endPersonCode)},
-                    {string.Join(",", amounts.Select(a => Sql(a)))},{Sql(contributionAmount)},{Sql(paymentDetails)},
-                    {endAccountType},{Sql(cashierCode)},{Sql(cashierName)},0)");
+                Values (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,0)", values);
             // 备份行与日结备份同格式（23列）
             DataRecoveryHelper.DataBackup(LocalConfig.Code_EndAccount, endAccountCode, new List<string>
             {
@@ -132,24 +134,6 @@ namespace TouchCashier.WorkUtils.Audit
                     contributionAmount.ToString("F3"), paymentDetails, endAccountType, "", 0)
             }, Enumeration.DataBackupType.T_ENDACCOUNT_NEW);
             return rows > 0;
-        }
-
-        /// <summary>
-        /// 本机（服务区、门店、收银机）条件
-        /// </summary>
-        private static string MachineFilter(string alias)
-        {
-            return $"{alias}ServerpartCode = {Sql(LocalConfig.Code_ServerPart)} And {alias}ShopCode = {Sql(LocalConfig.Code_Shop)} And {alias}MachineCode = {Sql(LocalConfig.Code_Machine)}";
-        }
-
-        /// <summary>
-        /// SQL常量
-        /// </summary>
-        private static string Sql(object value)
-        {
-            if (value is decimal number) return number.ToString(CultureInfo.InvariantCulture);
-            if (value is DateTime date) return SyBaseHelper.DataValueCheck(date.ToString("yyyy/MM/dd HH:mm:ss"), SyBaseHelper.CheckType.DateTime);
-            return SyBaseHelper.DataValueCheck(value as string, SyBaseHelper.CheckType.String);
         }
     }
 }

@@ -51,15 +51,15 @@ namespace TouchCashier.WorkUtils.Pay
             decimal mobilePayAmount, MobilePayOperators mobilePayOperators, string paymentInfo)
         {
             // 字段顺序与DataRecoveryHelper的T_YsMobilePay还原一致
-            string[] data = { mobilePayCode, LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine,
-                LocalConfig.Code_SellWorker, mobilePayDate.ToString("yyyyMMddHHmmss"), mobilePayType.ToString(), paymentType,
-                mobilePayAmount.ToString(), ((int)mobilePayOperators).ToString(), paymentInfo };
+            object[] data = { mobilePayCode, LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine,
+                LocalConfig.Code_SellWorker, long.Parse(mobilePayDate.ToString("yyyyMMddHHmmss")), mobilePayType, paymentType,
+                mobilePayAmount, (int)mobilePayOperators, paymentInfo };
             const string inSql = @"Insert Into T_YsMobilePay (MobilePay_Code,ServerpartCode,ShopCode,MachineCode,WorkerCode,
                     MobilePay_Date,MobilePay_Type,MobilePay_PaymentType,MobilePay_Amount,MobilePay_Operators,PaymentInfo) 
-                Values ({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10})";
+                Values (?,?,?,?,?,?,?,?,?,?,?)";
             try
             {
-                SyBaseHelper.ExecuteSqlTran(string.Format(inSql, SqlValues(data, "SSSSSDDSDDS")));
+                SyBaseHelper.ExecuteSqlTran(inSql, data);
                 DataRecoveryHelper.DataBackup(LocalConfig.Code_EndAccount, mobilePayCode, new List<string> { string.Join("|", data) }, Enumeration.DataBackupType.T_YSMOBILEPAY);
                 return true;
             }
@@ -77,21 +77,20 @@ namespace TouchCashier.WorkUtils.Pay
         {
             const string inSql = @"Insert Into T_YsMobilePay_Sell (MobilePay_Code,Commodity_Code,Commodity_Barcode,
                     Commodity_Type,Commodity_Name,Commodity_Symbol,SellCount,SellPrice,OffPrice,FactAmount) 
-                Values ({0},{1},{2},{3},{4},{5},{6},{7},{8},{9})";
+                Values (?,?,?,?,?,?,?,?,?,?)";
             try
             {
-                List<string> sqlList = new List<string>();
+                List<object[]> dataList = new List<object[]>();
                 List<string> backupList = new List<string>();
                 foreach (DataRow row in commodityTable.Rows)
                 {
                     // 字段顺序与DataRecoveryHelper的T_YsMobilePay_Sell还原一致
-                    string[] data = { mobilePayCode, row["commodity_code"].ToString(), row["commodity_barcode"].ToString(),
-                        row["commodity_type"].ToString(), row["commodity_name"].ToString(), row["commodity_symbol"].ToString(),
-                        row["count"].ToString(), row["commodity_retailprice"].ToString(), row["discount_rate"].ToString(), row["price"].ToString() };
-                    sqlList.Add(string.Format(inSql, SqlValues(data, "SSSSSSDDDD")));
+                    object[] data = { mobilePayCode, row["commodity_code"], row["commodity_barcode"], row["commodity_type"], row["commodity_name"],
+                        row["commodity_symbol"], row["count"], row["commodity_retailprice"], row["discount_rate"], row["price"] };
+                    dataList.Add(data);
                     backupList.Add(string.Join("|", data));
                 }
-                SyBaseHelper.ExecuteSqlTran(sqlList);
+                SyBaseHelper.ExecuteSqlTran(inSql, dataList);
                 DataRecoveryHelper.DataBackup(LocalConfig.Code_EndAccount, mobilePayCode, backupList, Enumeration.DataBackupType.T_YSMOBILEPAY_SELL);
                 return true;
             }
@@ -108,13 +107,12 @@ namespace TouchCashier.WorkUtils.Pay
         /// <param name="mobilePayState">-1未完成 0人工确认 1成功</param>
         public static bool UpdateMobilePay(string mobilePayCode, int mobilePayState, int resultCode, string resultTradeNo, string resultTradeNum, string resultDesc)
         {
-            const string upSql = @"Update T_YsMobilePay Set MobilePay_State = {1},Result_Code = {2},
-                    Result_TradeNo = {3},Result_TradeNum = {4},Result_Desc = {5} 
-                Where MobilePay_Code = {0}";
+            const string upSql = @"Update T_YsMobilePay Set MobilePay_State = ?,Result_Code = ?,
+                    Result_TradeNo = ?,Result_TradeNum = ?,Result_Desc = ? 
+                Where MobilePay_Code = ?";
             try
             {
-                SyBaseHelper.ExecuteSqlTran(string.Format(upSql, SqlValues(new[] { mobilePayCode, mobilePayState.ToString(),
-                    resultCode.ToString(), resultTradeNo, resultTradeNum, resultDesc }, "SDDSSS")));
+                SyBaseHelper.ExecuteSqlTran(upSql, mobilePayState, resultCode, resultTradeNo, resultTradeNum, resultDesc, mobilePayCode);
                 return true;
             }
             catch (Exception ex)
@@ -131,8 +129,7 @@ namespace TouchCashier.WorkUtils.Pay
         {
             try
             {
-                SyBaseHelper.ExecuteSqlTran("Delete From T_YsMobilePay_Sell Where MobilePay_Code = " +
-                    SyBaseHelper.DataValueCheck(mobilePayCode, SyBaseHelper.CheckType.String));
+                SyBaseHelper.ExecuteSqlTran("Delete From T_YsMobilePay_Sell Where MobilePay_Code = ?", mobilePayCode);
                 string backupFile = AppDomain.CurrentDomain.BaseDirectory + "\\DataBackup\\" + LocalConfig.Code_EndAccount + "\\" +
                     Enumeration.DataBackupType.T_YSMOBILEPAY_SELL + "\\" + mobilePayCode;
                 if (System.IO.File.Exists(backupFile))
@@ -156,14 +153,11 @@ namespace TouchCashier.WorkUtils.Pay
             try
             {
                 string sql = string.Format(@"Select MobilePay_Code,MobilePay_Operators From T_YsMobilePay 
-                    Where ServerpartCode = {0} And ShopCode = {1} And MachineCode = {2} And 
-                        MobilePay_Type = 1000 And MobilePay_State = -1 {3}And 
-                        MobilePay_Date >= {4} And MobilePay_Date <= {5}",
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_ServerPart, SyBaseHelper.CheckType.String),
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_Shop, SyBaseHelper.CheckType.String),
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_Machine, SyBaseHelper.CheckType.String),
-                    reQuery ? "" : "And Result_Code = -1 ", startDate.ToString("yyyyMMddHHmmss"), endDate.ToString("yyyyMMddHHmmss"));
-                DataTable table = SyBaseHelper.QueryOdbc(sql).Tables[0];
+                    Where ServerpartCode = ? And ShopCode = ? And MachineCode = ? And 
+                        MobilePay_Type = 1000 And MobilePay_State = -1 {0}And 
+                        MobilePay_Date >= ? And MobilePay_Date <= ?", reQuery ? "" : "And Result_Code = -1 ");
+                DataTable table = SyBaseHelper.QueryOdbc(sql, LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine,
+                    long.Parse(startDate.ToString("yyyyMMddHHmmss")), long.Parse(endDate.ToString("yyyyMMddHHmmss"))).Tables[0];
                 int queryCount = 0;
                 foreach (DataRow row in table.Rows)
                 {
@@ -197,18 +191,15 @@ namespace TouchCashier.WorkUtils.Pay
             MobilePayCheckModel model = new MobilePayCheckModel();
             try
             {
-                string sql = string.Format(@"Select 
+                const string sql = @"Select 
                         IsNull(Sum(Case When MobilePay_State = 0 And MobilePay_PaymentType = 'WECHAT' Then MobilePay_Amount Else 0 End),0) As WechatFailAmount,
                         IsNull(Sum(Case When MobilePay_State = 0 And MobilePay_PaymentType = 'ALIPAY' Then MobilePay_Amount Else 0 End),0) As AlipayFailAmount,
                         IsNull(Sum(Case When MobilePay_State = -1 And Result_Code = -1 Then 1 Else 0 End),0) As UncheckedCount 
                     From T_YsMobilePay 
-                    Where ServerpartCode = {0} And ShopCode = {1} And MachineCode = {2} And MobilePay_Type = 1000 And 
-                        MobilePay_Date >= {3} And MobilePay_Date <= {4}",
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_ServerPart, SyBaseHelper.CheckType.String),
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_Shop, SyBaseHelper.CheckType.String),
-                    SyBaseHelper.DataValueCheck(LocalConfig.Code_Machine, SyBaseHelper.CheckType.String),
-                    startDate.ToString("yyyyMMddHHmmss"), endDate.ToString("yyyyMMddHHmmss"));
-                DataRow row = SyBaseHelper.QueryOdbc(sql).Tables[0].Rows[0];
+                    Where ServerpartCode = ? And ShopCode = ? And MachineCode = ? And MobilePay_Type = 1000 And 
+                        MobilePay_Date >= ? And MobilePay_Date <= ?";
+                DataRow row = SyBaseHelper.QueryOdbc(sql, LocalConfig.Code_ServerPart, LocalConfig.Code_Shop, LocalConfig.Code_Machine,
+                    long.Parse(startDate.ToString("yyyyMMddHHmmss")), long.Parse(endDate.ToString("yyyyMMddHHmmss"))).Tables[0].Rows[0];
                 model.WechatFailAmount = Convert.ToDecimal(row["WechatFailAmount"]);
                 model.AlipayFailAmount = Convert.ToDecimal(row["AlipayFailAmount"]);
                 int uncheckedCount = Convert.ToInt32(row["UncheckedCount"]);
@@ -220,15 +211,6 @@ namespace TouchCashier.WorkUtils.Pay
                 messageLog += "移动支付人工确认核对失败。原因：" + ex.Message + "\r\n";
             }
             return model;
-        }
-
-        /// <summary>
-        /// 按类型（S字符串/D数值）把值转为SQL字面量
-        /// </summary>
-        private static object[] SqlValues(string[] data, string types)
-        {
-            return data.Select((value, i) => (object)SyBaseHelper.DataValueCheck(value,
-                types[i] == 'D' ? SyBaseHelper.CheckType.Decimal : SyBaseHelper.CheckType.String)).ToArray();
         }
     }
 }

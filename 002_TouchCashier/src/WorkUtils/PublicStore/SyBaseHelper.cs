@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Globalization;
+using System.Linq;
 using iAnywhere.Data.SQLAnywhere;
 
 namespace TouchCashier.WorkUtils.PublicStore
@@ -44,34 +45,43 @@ namespace TouchCashier.WorkUtils.PublicStore
         }
 
         /// <summary>
-        /// 执行SQL并返回结果集；非查询语句返回不含表的DataSet
+        /// 执行SQL并返回结果集；非查询语句返回不含表的DataSet。parameters依次对应SQL中的?
         /// </summary>
-        public static DataSet QueryOdbc(string sql)
+        public static DataSet QueryOdbc(string sql, params object[] parameters)
         {
             using (var conn = new SAConnection(ConnectionString))
             {
                 var dataSet = new DataSet();
-                new SADataAdapter(sql, conn).Fill(dataSet);
+                var adapter = new SADataAdapter(sql, conn);
+                AddParameters(adapter.SelectCommand, parameters);
+                adapter.Fill(dataSet);
                 return dataSet;
             }
         }
 
         /// <summary>
-        /// 执行单条SQL，返回影响的行数
+        /// 执行单条SQL，返回影响的行数。parameters依次对应SQL中的?
         /// </summary>
-        public static int ExecuteSqlTran(string sql)
+        public static int ExecuteSqlTran(string sql, params object[] parameters)
         {
             using (var conn = new SAConnection(ConnectionString))
             {
                 conn.Open();
-                return new SACommand(sql, conn).ExecuteNonQuery();
+                return AddParameters(new SACommand(sql, conn), parameters).ExecuteNonQuery();
             }
         }
 
         /// <summary>
         /// 在同一事务中执行多条SQL：全部成功则提交，任一失败则回滚并抛出异常
         /// </summary>
-        public static int ExecuteSqlTran(List<string> sqlList)
+        public static int ExecuteSqlTran(List<string> sqlList) => ExecuteTran(sqlList.Select(sql => (sql, new object[0])));
+
+        /// <summary>
+        /// 在同一事务中按每组参数执行一次SQL：全部成功则提交，任一失败则回滚并抛出异常
+        /// </summary>
+        public static int ExecuteSqlTran(string sql, List<object[]> parameterList) => ExecuteTran(parameterList.Select(parameters => (sql, parameters)));
+
+        private static int ExecuteTran(IEnumerable<(string sql, object[] parameters)> commands)
         {
             using (var conn = new SAConnection(ConnectionString))
             {
@@ -80,9 +90,9 @@ namespace TouchCashier.WorkUtils.PublicStore
                 try
                 {
                     int rows = 0;
-                    foreach (string sql in sqlList)
+                    foreach (var (sql, parameters) in commands)
                     {
-                        rows += new SACommand(sql, conn, tran).ExecuteNonQuery();
+                        rows += AddParameters(new SACommand(sql, conn, tran), parameters).ExecuteNonQuery();
                     }
                     tran.Commit();
                     return rows;
@@ -93,6 +103,18 @@ namespace TouchCashier.WorkUtils.PublicStore
                     throw;
                 }
             }
+        }
+
+        /// <summary>
+        /// 依次添加SQL中?的参数：null与空白字符串按NULL传入（同DataValueCheck）
+        /// </summary>
+        private static SACommand AddParameters(SACommand command, object[] parameters)
+        {
+            foreach (object value in parameters)
+            {
+                command.Parameters.AddWithValue("", value == null || value is string text && string.IsNullOrWhiteSpace(text) ? DBNull.Value : value);
+            }
+            return command;
         }
 
         /// <summary>
