@@ -746,7 +746,12 @@ namespace TouchCashier.ChildWindow.Payment
         {
             try
             {
-
+                tbMessage.Text = txtString;
+                tbMessage.Opacity = 1;
+                tbMessage.Visibility = Visibility.Visible;
+                Timer_Message.Stop();
+                Timer_Message.Interval = TimeSpan.FromSeconds(showTime);
+                Timer_Message.Start();
             }
             catch
             {
@@ -766,7 +771,9 @@ namespace TouchCashier.ChildWindow.Payment
 
         private void HideMessage_Tick(object sender, EventArgs e)
         {
-
+            Timer_Message.Stop();
+            tbMessage.Visibility = Visibility.Collapsed;
+            tbMessage.Opacity = 0;
         }
         #endregion
 

@@ -60,10 +60,11 @@ namespace TouchCashier.WorkUtils.PublicStore
         }
 
         /// <summary>
-        /// 执行单条SQL，返回影响的行数。parameters依次对应SQL中的?
+        /// 执行单条SQL，返回影响的行数（空语句不执行，返回0）。parameters依次对应SQL中的?
         /// </summary>
         public static int ExecuteSqlTran(string sql, params object[] parameters)
         {
+            if (string.IsNullOrWhiteSpace(sql)) return 0;
             using (var conn = new SAConnection(ConnectionString))
             {
                 conn.Open();

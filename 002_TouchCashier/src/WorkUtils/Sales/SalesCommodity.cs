@@ -389,10 +389,10 @@ namespace TouchCashier.WorkUtils.Sales
                 DataRow[] OverlyArray = GoodsTables.Select("commodity_barcode = '" + goods_row["commodity_barcode"]?.ToString() + "'");
                 if (OverlyArray.Length != 0)
                 {
-                    // A merge adds one to the count and the new line's amount to the price. For
+                    // A merge adds the new line's count and amount to the first line. For
                     // example, 2 items at 10.00 plus one at 5.00 becomes 3 items at 15.00. The new
                     // row is returned but never added to the table.
-                    OverlyArray[0]["count"] = ((decimal)OverlyArray[0]["count"] + 1).ToString("F3");
+                    OverlyArray[0]["count"] = ((decimal)OverlyArray[0]["count"] + saleCount).ToString("F3");
                     OverlyArray[0]["price"] = ((decimal)OverlyArray[0]["price"] + (decimal)goods_row["price"]).ToString("F2");
                     //价格显示编辑                    
                     if (int.TryParse(LocalConfig.Price_Accuracy, out int int_Operate))
@@ -481,7 +481,7 @@ namespace TouchCashier.WorkUtils.Sales
                 DataRow[] OverlyArray = GoodsTables.Select("commodity_barcode = '" + goods_row["commodity_barcode"]?.ToString() + "'");
                 if (OverlyArray.Length != 0)
                 {
-                    OverlyArray[0]["count"] = ((decimal)OverlyArray[0]["count"] + 1).ToString("F3");
+                    OverlyArray[0]["count"] = ((decimal)OverlyArray[0]["count"] + saleCount).ToString("F3");
                     OverlyArray[0]["price"] = ((decimal)OverlyArray[0]["price"] + (decimal)goods_row["price"]).ToString("F2");
                     //价格显示编辑                    
                     if (int.TryParse(LocalConfig.Price_Accuracy, out int int_Operate))
