@@ -269,7 +269,7 @@ namespace TouchCashier.WorkUtils.Promotion
             {
                 // Min throws on an empty sequence when the cart has no rows for this promotion
                 // yet. The catch falls back to the incoming row's price.
-                commodity_MainMinPrice = goodsTable.AsEnumerable().Where(t => t.Field<decimal>("promotionid") == salesPromotion.Promotion_ID && t.Field<string>("commodity_barcode") != str_Barcode)
+                commodity_MainMinPrice = goodsTable.AsEnumerable().Where(t => t.Field<decimal?>("promotionid") == salesPromotion.Promotion_ID && t.Field<string>("commodity_barcode") != str_Barcode)
                     .Min(p => p.Field<decimal>("commodity_retailprice"));
             }
             catch

@@ -200,7 +200,7 @@ namespace TouchCashier.WorkUtils.Sales
                                  dataTable.Rows[i]["count"], dataTable.Rows[i]["commodity_retailprice"],
                                  dataTable.Rows[i]["actualprice"], dataTable.Rows[i]["price"],
                                  SqlText(dataTable.Rows[i]["commodity_name"]), SqlText(dataTable.Rows[i]["commodity_barcode"]),
-                                 i + 1, dataTable.Rows[i]["memberprice"], SqlText(str_Code),
+                                 i + 1, string.IsNullOrWhiteSpace(dataTable.Rows[i]["meteringmethod"].ToString()) ? "NULL" : dataTable.Rows[i]["meteringmethod"], SqlText(str_Code),
                                  SqlText(dataTable.Rows[i]["commodity_type"]), SqlText(dataTable.Rows[i]["commodity_symbol"]),
                                  dataTable.Rows[i]["memberprice"],
                                  string.IsNullOrWhiteSpace(dataTable.Rows[i]["kitchenconfig_index"].ToString()) ? "NULL" : dataTable.Rows[i]["kitchenconfig_index"]);
