@@ -199,9 +199,9 @@ namespace TouchCashier.ChildWindow.Payment
                 result = new JObject { ["result_code"] = "-1", ["trade_no"] = "", ["trade_num"] = "", ["result_desc"] = ex.Message };
             }
             ResultCode = result["result_code"].ToString();
-            ResultTradeNo = result["trade_no"].ToString();
-            ResultTradeNum = result["trade_num"].ToString();
-            ResultDesc = result["result_desc"].ToString();
+            ResultTradeNo = (string)result["trade_no"] ?? "";
+            ResultTradeNum = (string)result["trade_num"] ?? "";
+            ResultDesc = (string)result["result_desc"] ?? "";
             LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】移动支付订单【{MobilePayCode}】返回值：状态[{ResultCode}]，说明[{ResultDesc}]。");
             if (ResultCode == "100")
             {
@@ -209,7 +209,8 @@ namespace TouchCashier.ChildWindow.Payment
                 MobilePayState = PayState.支付成功;
                 return true;
             }
-            PayMobileHelper.UpdateMobilePay(MobilePayCode, -1, int.TryParse(ResultCode, out int code) ? code : -1, ResultTradeNo, ResultTradeNum, ResultDesc);
+            // 取消或超时时结果未定：结果码保留-1，由定时核对重新查询
+            PayMobileHelper.UpdateMobilePay(MobilePayCode, -1, -1, ResultTradeNo, ResultTradeNum, ResultDesc);
             return false;
         }
 
