@@ -1,4 +1,10 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
 using TouchCashier.WorkUtils;
+using TouchCashier.WorkUtils.Other;
 using Xunit;
 
 namespace TouchCashier.Tests
@@ -42,6 +48,21 @@ namespace TouchCashier.Tests
             Assert.Equal(libESPay.PayUtils.MobilePayOperators.千丁银联, LocalConfig.MobilePayChannel);
             Assert.Equal("http://pos.cashier.example:7198/webApi_publish", LocalConfig.Cloud_ApiServerUri);
             Assert.False(LocalConfig.IsProxyMobilePay);
+        }
+
+        [Fact]
+        public void LoginLogoOfDefaultOwnerIsInImageAssembly()
+        {
+            LocalConfig.OwnerUnit_ID = null;
+            Config("serverpartcode", "348888", "shopcode", "101");
+            LocalConfig.LocalConfiguration();
+            // 同MainWindow登录界面：默认业主单位13不在枚举中
+            Enum.TryParse(LocalConfig.OwnerUnit_ID, out Enumeration.OwnerUnitName ownerName);
+            string[] uri = OwnerLogoHelper.LogoNoNameByLogin(ownerName).TrimStart('/').Split(new[] { ";Component/" }, StringSplitOptions.None);
+            using (var reader = new ResourceReader(Assembly.Load(uri[0]).GetManifestResourceStream(uri[0] + ".g.resources")))
+            {
+                Assert.Contains(uri[1].ToLowerInvariant(), reader.Cast<DictionaryEntry>().Select(entry => (string)entry.Key));
+            }
         }
     }
 }

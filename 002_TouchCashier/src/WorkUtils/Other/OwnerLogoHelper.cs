@@ -1,3 +1,5 @@
+using System;
+
 namespace TouchCashier.WorkUtils.Other
 {
     /// <summary>
@@ -31,7 +33,9 @@ namespace TouchCashier.WorkUtils.Other
 
         private static string LogoPath(Enumeration.OwnerUnitName ownerUnitName, string logoName)
         {
-            return "/libESImage;Component/Image/Logo/" + ownerUnitName + "/" + logoName + ".png";
+            // 未定义的业主单位（如默认的13）用通用Logo目录0
+            string folder = Enum.IsDefined(typeof(Enumeration.OwnerUnitName), ownerUnitName) ? ownerUnitName.ToString() : "0";
+            return "/libESImage;Component/Image/Logo/" + folder + "/" + logoName + ".png";
         }
     }
 }

@@ -19,10 +19,10 @@ namespace TouchCashier.WorkUtils.PublicStore
         public enum CheckType { String, Decimal, DateTime }
 
         /// <summary>
-        /// 连接字符串：取配置项ConnectionString，{HostName}替换为本机主机名(即dbsrv12 -n 启动的服务名)
+        /// 连接字符串：取配置项ConnectionString，{HostName}替换为本机主机名(dbsrv12 的 -n 写在库文件之后，即库名；服务取首个库名)
         /// </summary>
         private static readonly string ConnectionString =
-            (ConfigurationManager.AppSettings["ConnectionString"] ?? "ENG={HostName};DBN=hydb;UID=dba;PWD=sql")
+            (ConfigurationManager.AppSettings["ConnectionString"] ?? "ENG={HostName};DBN={HostName};UID=dba;PWD=sql")
             .Replace("{HostName}", System.Net.Dns.GetHostName());
 
         /// <summary>
