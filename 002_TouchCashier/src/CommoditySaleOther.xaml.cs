@@ -175,6 +175,16 @@ namespace TouchCashier
         private void CountButton_Click(object sender, RoutedEventArgs e)
         {
             if (!(Grid_CommoditySale.SelectedItem is DataRowView view) || (decimal)view.Row["count"] == 0) return;
+            if (LocalConfig.SellWorkerAuthority(AuthorityType.改数量, LocalConfig.CashWorkerInfo.ProwerRight) != 0)
+            {
+                var power = new CommodityPower(AuthorityType.改数量) { Owner = this };
+                power.ShowDialog();
+                if (power.DialogResult != true)
+                {
+                    SalesMessage.ShowMessage(tbMessage, "抱歉,你没有修改数量权限!");
+                    return;
+                }
+            }
             DataRow row = view.Row;
             decimal oldPrice = (decimal)row["actualprice"];
             var detailed = new CommodityChoseDetailed(row["commodity_name"].ToString(), "数量修改", oldPrice,

@@ -107,6 +107,25 @@ namespace TouchCashier.Tests
         }
 
         [Fact]
+        public void ManuallyConfirmedMobileSaleIsPrintedAsManualOnStatement()
+        {
+            Till.Open("T_YsSellMaster", "T_YsSellDetails", "T_YsMobilePay", "T_YsMobilePay_Sell", "T_SellData_Pay");
+            DateTime date = DateTime.Now;
+            DataTable goods = Till.Goods(("1001", 2, 6m));
+            // 付款码支付窗口：记下订单及商品，平台超时未给出结果
+            Assert.True(PayMobileHelper.InsertMobilePay("P1", date, 1000, "WECHAT", 12m, MobilePayOperators.千丁银联, null)
+                && PayMobileHelper.InsertMobilePaySell("P1", goods) && PayMobileHelper.InsertSellDataPay("P1", date, goods));
+            PayMobileHelper.UpdateMobilePay("P1", -1, -1, "", "", "未支付");
+            // 收银员在MobilePayWarningMain中确认后，销售界面保存流水并记为人工确认
+            Assert.True(Till.Sell("P1", goods, new PayAmountModel { PaymentType = PaymentType.Wechat, CashAmount = 12m }, date));
+            PayMobileHelper.UpdateMobilePay("P1", (int)PayState.人工确认, 305, "", "", "未支付");
+
+            Assert.Equal(new object[] { "商品1001", 2m }, Till.Query("Select Commodity_Name,SellCount From T_SellData_Pay Where OrderCode = 'P1'").Rows[0].ItemArray);
+            List<string> statement = ReportPrint.PrintMobilePayAccount(DateTime.Today);
+            Assert.Contains(statement, line => line.StartsWith("　　人工确认:") && line.EndsWith(" 12.00元"));
+        }
+
+        [Fact]
         public void ConfirmedOnlineOrderIsAcceptedOnceIntoASale()
         {
             Open();

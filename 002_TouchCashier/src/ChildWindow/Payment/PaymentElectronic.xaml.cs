@@ -8,6 +8,7 @@ using System.Windows.Media;
 using libESPay;
 using libESPay.PayUtils;
 using Newtonsoft.Json.Linq;
+using TouchCashier.ChildWindow.UserWindow;
 using TouchCashier.Model;
 using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.Pay;
@@ -40,7 +41,10 @@ namespace TouchCashier.ChildWindow.Payment
         /// <summary>收银员在等待支付结果时取消</summary>
         private volatile bool IsCancelWait;
 
-        /// <summary>支付方式（微信/支付宝/云闪付）</summary>
+        /// <summary>移动支付记录已生成，但平台未给出结果（可人工确认）</summary>
+        private bool IsUndecided;
+
+        /// <summary>支付方式（微信/支付宝/云闪付；离线二维码为MobilePay）</summary>
         public PaymentType PayType { get; set; }
 
         /// <summary>本次支付金额</summary>
@@ -98,6 +102,10 @@ namespace TouchCashier.ChildWindow.Payment
             LocalConfig.Watch_MobilePay = Stopwatch.StartNew();
             ShowMessage(PaymentKind == PaymentType.CouponVip ? "请扫描会员码或电子优惠券码" : "请扫描顾客付款码", "#FF0000");
             TxtPay.Focus();
+            // 离线二维码支付（销售界面F8开启）：副屏显示本单收款码
+            if (PaymentKind == PaymentType.MobilePay && LocalConfig.IsQRCodePay && PayAuxiliary != null &&
+                LocalConfig.MobilePayMerchantList != null && LocalConfig.MobilePayMerchantList.ContainsKey(MobilePayOperators.剑标二维码))
+                StartPayment("请顾客扫描副屏二维码付款...", QrCodePayment);
         }
 
         private void TxtPay_KeyDown(object sender, KeyEventArgs e)
@@ -114,16 +122,25 @@ namespace TouchCashier.ChildWindow.Payment
                 TxtPay.Text = "";
                 return;
             }
+            PayAuxiliary?.GetMemberPayStyle("wait", "");
+            StartPayment("正在支付，请稍候...", () => isMember ? CouponPayment(payCode) : BarcodePayment(payCode));
+        }
+
+        /// <summary>
+        /// 在工作线程中支付，结束后回到界面线程
+        /// </summary>
+        private void StartPayment(string message, Func<bool> payment)
+        {
             TxtPay.IsEnabled = false;
             IsCancelWait = false;
-            WaitMesg("正在支付，请稍候...", Visibility.Visible);
-            PayAuxiliary?.GetMemberPayStyle("wait", "");
+            IsUndecided = false;
+            WaitMesg(message, Visibility.Visible);
             new Thread(() =>
             {
                 bool paid = false;
                 try
                 {
-                    paid = isMember ? CouponPayment(payCode) : BarcodePayment(payCode);
+                    paid = payment();
                 }
                 catch (Exception ex)
                 {
@@ -167,12 +184,41 @@ namespace TouchCashier.ChildWindow.Payment
 
         #region   支付方法
         /// <summary>
-        /// 付款码支付（工作线程）：先生成移动支付记录，平台未确认时轮询结果，失败则记为未完成
+        /// 付款码支付（工作线程）
         /// </summary>
         private bool BarcodePayment(string authCode)
         {
             MobilePayOperators operators = LocalConfig.MobilePayChannel;
             PayType = PaymentCodeType == PaymentCodeType.Wechat ? PaymentType.Wechat : PaymentCodeType == PaymentCodeType.Alipay ? PaymentType.Alipay : PaymentType.Unionpay;
+            return MobilePayment(operators, merchant =>
+                ESPayService.ESTPayBarcode(operators, merchant, MobilePayCode, authCode, UnPayAmount.ToString("F2"), LocalConfig.IsProxyMobilePay));
+        }
+
+        /// <summary>
+        /// 离线二维码支付（工作线程）：副屏显示剑标二维码通道的本单收款码，顾客扫码付款（付款方式由顾客选择）
+        /// </summary>
+        private bool QrCodePayment()
+        {
+            PayType = PaymentType.MobilePay;
+            return MobilePayment(MobilePayOperators.剑标二维码, merchant =>
+            {
+                string qrCode = ESPayService.ESTPayQRCode(MobilePayOperators.剑标二维码, merchant, MobilePayCode, UnPayAmount.ToString("F2"), LocalConfig.IsProxyMobilePay);
+                var writer = new ZXing.BarcodeWriter
+                {
+                    Format = ZXing.BarcodeFormat.QR_CODE,
+                    Options = new ZXing.QrCode.QrCodeEncodingOptions { DisableECI = true, CharacterSet = "UTF-8", Width = 300, Height = 300 }
+                };
+                System.Drawing.Bitmap bitmap = writer.Write(qrCode);
+                Dispatcher.Invoke(() => PayAuxiliary.QrCodePay(bitmap, Visibility.Visible));
+                return ESPayService.ESTPayQuery(MobilePayOperators.剑标二维码, merchant, MobilePayCode, LocalConfig.IsProxyMobilePay);
+            });
+        }
+
+        /// <summary>
+        /// 移动支付（工作线程）：先生成移动支付记录及订单商品，平台未确认时轮询结果，失败则记为未完成
+        /// </summary>
+        private bool MobilePayment(MobilePayOperators operators, Func<MobilePayConfig.PayMerchant, string> pay)
+        {
             MobilePayDate = DateTime.Now;
             MobilePayCode = LocalConfig.Code_ServerPart + LocalConfig.Code_Shop + LocalConfig.Code_Machine.PadLeft(4, '0') + MobilePayDate.ToString("yyyyMMddHHmmss");
             LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】移动支付订单【{MobilePayCode}】发起{PayType}付款，金额：{UnPayAmount:F2}元。");
@@ -180,10 +226,12 @@ namespace TouchCashier.ChildWindow.Payment
             try
             {
                 if (!PayMobileHelper.InsertMobilePay(MobilePayCode, MobilePayDate, 1000, PayType.ToString().ToUpper(), UnPayAmount, operators, null) ||
-                    !PayMobileHelper.InsertMobilePaySell(MobilePayCode, CommodityTable))
+                    !PayMobileHelper.InsertMobilePaySell(MobilePayCode, CommodityTable) ||
+                    !PayMobileHelper.InsertSellDataPay(MobilePayCode, MobilePayDate, CommodityTable))
                     throw new Exception("移动支付记录保存失败");
                 MobilePayConfig.PayMerchant merchant = LocalConfig.MobilePayMerchantList[operators];
-                result = JObject.Parse(ESPayService.ESTPayBarcode(operators, merchant, MobilePayCode, authCode, UnPayAmount.ToString("F2"), LocalConfig.IsProxyMobilePay));
+                IsUndecided = true;
+                result = JObject.Parse(pay(merchant));
                 // 顾客输入密码期间平台未确认，每3秒查询一次，最多1分钟，收银员可取消
                 for (int i = 20; result["result_code"].ToString() != "100" && i > 0 && !IsCancelWait; i--)
                 {
@@ -209,7 +257,7 @@ namespace TouchCashier.ChildWindow.Payment
                 MobilePayState = PayState.支付成功;
                 return true;
             }
-            // 取消或超时时结果未定：结果码保留-1，由定时核对重新查询
+            // 取消或超时时结果未定：结果码保留-1，由定时核对重新查询（超时可人工确认）
             PayMobileHelper.UpdateMobilePay(MobilePayCode, -1, -1, ResultTradeNo, ResultTradeNum, ResultDesc);
             return false;
         }
@@ -256,6 +304,19 @@ namespace TouchCashier.ChildWindow.Payment
         private void PayFinish(bool paid)
         {
             WaitMesg("", Visibility.Collapsed);
+            PayAuxiliary?.QrCodePay(null, Visibility.Collapsed);
+            // 平台未给出结果：收银员核实顾客已付款后人工确认
+            if (!paid && IsUndecided && !IsCancelWait)
+            {
+                var warning = new MobilePayWarningMain { Owner = this, OrderCode = MobilePayCode, MobilePayTime = MobilePayDate, MobilePayAmount = UnPayAmount };
+                if (warning.ShowDialog() == true)
+                {
+                    PayAmount = UnPayAmount;
+                    MobilePayState = PayState.人工确认;
+                    paid = true;
+                    LoggerHelper.WriteLogger(LogFile, $"【{DateTime.Now:HH:mm:ss:fff}】移动支付订单【{MobilePayCode}】收银员人工确认付款，金额：{UnPayAmount:F2}元。");
+                }
+            }
             if (paid)
             {
                 DialogResult = true;

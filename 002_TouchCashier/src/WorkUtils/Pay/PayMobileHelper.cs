@@ -102,6 +102,24 @@ namespace TouchCashier.WorkUtils.Pay
         }
 
         /// <summary>
+        /// 保存移动支付订单的商品名称与数量（人工确认窗口MobilePayWarningMain显示，过期记录由DataBaseUpdate清理）
+        /// </summary>
+        public static bool InsertSellDataPay(string orderCode, DateTime sellDataDate, DataTable commodityTable)
+        {
+            try
+            {
+                SyBaseHelper.ExecuteSqlTran("Insert Into T_SellData_Pay (SellData_Date,OrderCode,Commodity_Name,SellCount) Values (?,?,?,?)",
+                    commodityTable.Rows.Cast<DataRow>().Select(row => new object[] { sellDataDate, orderCode, row["commodity_name"], row["count"] }).ToList());
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LoggerHelper.WriteLogger(LogFile, "【" + orderCode + "】移动支付订单商品保存失败。原因：" + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// 更新移动支付结果
         /// </summary>
         /// <param name="mobilePayState">-1未完成 0人工确认 1成功</param>
