@@ -61,10 +61,10 @@ namespace TouchCashier.WorkUtils.PublicStore
                 // not serialized with the write.
                 LastLogTime = DateTime.Now;
                 LogWriteLock.EnterWriteLock();
-                var logFile = Path.Combine(path, "log", logFileName);
+                var logFile = Path.Combine(path, "Log", logFileName);
                 // Creates the log folder on first use; without it the FileStream below would throw
                 // and the line would be lost silently.
-                if (!Directory.Exists(Path.Combine(path, "log"))) Directory.CreateDirectory(Path.Combine(path, "log"));
+                if (!Directory.Exists(Path.Combine(path, "Log"))) Directory.CreateDirectory(Path.Combine(path, "Log"));
                 if (!File.Exists(logFile))
                 {
                     File.Create(logFile).Close();

@@ -49,7 +49,7 @@ namespace TouchCashier.WorkUtils.ZipFile {
                     Directory.CreateDirectory(workDirectory);
                 }
 
-                String folderLogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log");
+                String folderLogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
                 DirectoryInfo logFolderInfo = new DirectoryInfo(folderLogPath);
                 FileInfo[] logFiles = logFolderInfo.GetFiles("*.log", SearchOption.AllDirectories);
                 for (Int32 i = 0; i < logFiles.Length; i++) {
