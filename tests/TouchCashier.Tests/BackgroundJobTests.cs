@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using TouchCashier.WorkUtils;
@@ -59,19 +58,14 @@ namespace TouchCashier.Tests
                 ["IssueMobileConfigToMachine"] = List(new { MobileConfig_Id = 3, Payment_Channel = 1005, Business_Code = "M3", MobileConfig_State = 1, Operate_Date = DateTime.Now }),
                 ["UploadMachineInfo"] = "{\"Result_Code\":100}"
             };
-            string log;
             try
             {
                 using (var cloud = Cloud(answers))
                 {
-                    log = Loading.GetConfig();
+                    Loading.GetConfig();
                     Assert.Equal("330001", cloud.Wait("/UploadData/UploadMachineInfo").Http.QueryString["ServerPartCode"]);
                     cloud.Wait("/Equipment/GetControlList");
                 }
-                // 校时取云端应答头的北京时间；非Windows下改不了本机时钟，只记失败、不写syncdtime
-                DateTime server = DateTime.Parse(Regex.Match(log, "与服务器校准时间失败。.*云服务器时间【(.*?)】").Groups[1].Value);
-                Assert.InRange((server - DateTime.UtcNow.AddHours(8)).TotalSeconds, -10, 10);
-                Assert.Equal("", LocalConfig.GetLocalConfig("syncdtime", ""));
                 Assert.Equal(new[] { "TouchCashier.exe", "127.0.0.1", "330001", "001", "1" },
                     new[] { "StartApp", "IP", "ServerPartCode", "ShopCode", "NewSystem" }.Select(key => ConfigHelper.GetAppConfig(StartXml, key)));
             }

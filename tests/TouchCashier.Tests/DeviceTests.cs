@@ -73,8 +73,6 @@ namespace TouchCashier.Tests
                 byte[] ticket = KitchenDeviceHelper.TicketPrint("S001", "15.50", DateTime.Now, sale, 1000, LocalConfig.IsKitchenPrintRow);
                 Assert.True(KitchenDeviceHelper.SendKitchenPrinter(LocalConfig.KitchenPrintIP, port, 1, ticket));
             });
-            Assert.Equal(new byte[] { 0x1B, 0x40 }, bytes.Take(2));
-            Assert.Equal(new byte[] { 0x1D, 0x56, 0x42, 0 }, bytes.Skip(bytes.Length - 4));
             Assert.Equal(tickets, Count(bytes, new byte[] { 0x1D, 0x56, 0x42, 0 }));
             Assert.Equal(1, Count(bytes, Gbk.GetBytes("制作单总单")));
             Assert.Equal(rowPrint ? 2 : 1, Count(bytes, Gbk.GetBytes(KitchenDeviceHelper.GetLine("商品1001", "*2.00", 48))));

@@ -89,7 +89,7 @@ namespace TouchCashier.Tests
     {
         const string Paid = "{\"result_code\":\"100\",\"trade_no\":\"T100\",\"trade_num\":\"N100\",\"result_desc\":\"支付成功\"}";
 
-        static void Open() => Till.Open("T_YsSellMaster", "T_YsSellDetails", "T_YsMobilePay", "T_YsMobilePay_Sell", "T_YsAbnormality", "T_MobilePayConfig");
+        static void Open() => Till.Open("T_YsSellMaster", "T_YsSellDetails", "T_YsMobilePay", "T_YsMobilePay_Sell", "T_YsAbnormality", "T_MobilePayConfig", "T_EndAccount_New");
 
         /// <summary>本店配置千丁银联通道，并按启动时的方式检测可用通道</summary>
         static void Channel()
@@ -126,17 +126,20 @@ namespace TouchCashier.Tests
         }
 
         [Fact]
-        public void RefusedMobilePaymentLeavesNoPaidSale()
+        public void RefusedMobilePaymentIsQueriedBeforeTheNaturalDayIsClosed()
         {
             Open();
             Channel();
-            Pending("P1", Till.Goods(("1001", 1, 12.5m)), DateTime.Now, 12.5m);
+            DateTime day = DateTime.Today.AddDays(-1);
+            Assert.True(Till.Sell("S1", Till.Goods(("1001", 1, 20m)), new PayAmountModel { PaymentType = PaymentType.Cash, CashAmount = 20m }, day.AddHours(9)));
+            Pending("P1", Till.Goods(("1001", 1, 12.5m)), day.AddHours(10), 12.5m);
             string log = "";
 
-            Assert.True(PayMobileHelper.MobilePayQueryCheck(DateTime.Today, DateTime.Now.AddMinutes(1), false, ref log));
+            // 半小时自检补生成昨日自然日账期：先查询未完成的移动支付，拒付的不计入账期
+            Assert.True(ReportQuery.NaturalDayAccount(day, ref log), log);
 
             Assert.Equal(new object[] { -1m, 305m }, Till.Query("Select MobilePay_State,Result_Code From T_YsMobilePay").Rows[0].ItemArray);
-            Assert.Equal(0, Till.Query("Select 1 From T_YsSellMaster").Rows.Count);
+            Assert.Equal(new object[] { 1m, 20m, 20m, 0m }, Till.Query("Select Ticket_Count,Total_Amount,CashPay,MobilePay From T_EndAccount_New Where EndAccount_Type = 2").Rows[0].ItemArray);
         }
 
         [Fact]
@@ -171,6 +174,9 @@ namespace TouchCashier.Tests
             const string eCode = "88013030304264830304335";
             Assert.Equal(PaymentCodeType.MemberECodeNew, PayFlowHelper.CheckPayType(eCode));
             Assert.Equal("00000012345", PayMemberHelper.ECodeToDecode(eCode, DecodeType.MemberORCoupon));
+            Assert.Equal("000013", PayMemberHelper.ECodeToDecode(eCode, DecodeType.Owner));
+            // 校验位不符：不解码
+            Assert.Equal("", PayMemberHelper.ECodeToDecode(eCode.Remove(22) + "0", DecodeType.MemberORCoupon));
             MemberPayResultModel result;
             List<string> requests;
             using (var proxy = Proxy("{\"Result_Code\":100,\"Result_Desc\":\"成功\",\"Result_Data\":{\"memberShipId\":12345,\"couponName\":\"满30减5\",\"couponAmount\":5,\"factAmount\":25}}"))

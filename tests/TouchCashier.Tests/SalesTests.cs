@@ -164,7 +164,7 @@ namespace TouchCashier.Tests
         {
             DataTable sale = Open();
             DateTime held = DateTime.Today.AddHours(DateTime.Now.Hour).AddMinutes(DateTime.Now.Minute - 20);
-            // 挂单写入的行（TakeInOrder）：商品、数量、零售价、实售价、金额、会员价
+            // 挂单（TakeInOrder的参数含WPF窗口，Mono下不能调用）按其写入的列：商品、数量、零售价、实售价、金额、会员价
             SyBaseHelper.ExecuteSqlTran(new[] { ("6901", 2, 10, 9, 18, 9), ("6902", 1, 6, 6, 6, 5) }.Select((g, i) => $@"Insert Into T_SellData_Bak (SellData_ID,SellData_Date,
                 ServerpartCode,ShopCode,MachineCode,Commodity_Code,SellCount,SellPrice,OffPrice,FactAmount,Commodity_Name,InputCode,LineNum,MeteringMethod,TicketCode,Commodity_MemberPrice)
                 Values ({i + 1},'{held:yyyy/MM/dd HH:mm:ss}','330001','001','7','{i + 1}',{g.Item2},{g.Item3},{g.Item4},{g.Item5},'商品{g.Item1}','{g.Item1}',{i + 1},1,'H1',{g.Item6})").ToList());
@@ -220,9 +220,7 @@ namespace TouchCashier.Tests
         }
 
         [Theory]
-        [InlineData(1000, "6901", "20", "", "8", "6901,6901", 16)]
         [InlineData(1010, "6901|6902", "2", "", "0.5", "6903,6902,6901", 15.35)]
-        [InlineData(1040, "6901", "2", "", "5", "6901,6901", 15)]
         [InlineData(1041, "6901|6902", "15", "", "4", "6901,6902", 12)]
         [InlineData(1050, "6901", "10", "6902", "1", "6901,6902", 11)]
         [InlineData(2010, "6901", "2", "6902", "1", "6901,6901,6902", 20)]

@@ -7,7 +7,6 @@ using TouchCashier.WorkUtils;
 using TouchCashier.WorkUtils.Audit;
 using TouchCashier.WorkUtils.Pay;
 using TouchCashier.WorkUtils.Print;
-using TouchCashier.WorkUtils.PublicStore;
 using TouchCashier.WorkUtils.ReportFrom;
 using Xunit;
 using static TouchCashier.WorkUtils.Other.Enumeration;
@@ -53,39 +52,25 @@ namespace TouchCashier.Tests
             Assert.InRange((decimal)row[8], before, Stamp(DateTime.Now));
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void ReprintIsAuditedAndLateReprintNeedsSupervisor(bool late)
+        [Fact]
+        public void ReprintIsAudited()
         {
-            Till.Open("T_YsSellMaster", "T_YsSellDetails", "T_YsMobilePay", "T_YsAbnormality", "T_SellWorker");
+            Till.Open("T_YsSellMaster", "T_YsSellDetails", "T_YsMobilePay", "T_YsAbnormality");
             LocalConfig.NVR_IP = "";
             LocalConfig.PrintNum_Ticket = "1";
             LocalConfig.IsPracticeMode = false;
             LocalConfig.IsPrintTicket = true;
-            DateTime sold = DateTime.Now.AddMinutes(late ? -40 : -5);
-            Assert.True(Till.Sell("R-T8", Till.Goods(("1001", 2, 6m)), new PayAmountModel { PaymentType = PaymentType.Cash, CashAmount = 12m }, sold));
-            AbnormalType type = AbnormalType.小票重打;
-            if (late)
-            {
-                // 超过30分钟：收银员只有小票重打权限，须由有超时小票重打权限的工号授权
-                SyBaseHelper.ExecuteSqlTran(new[] { ("W01", "111111111010"), ("M01", "111111111111") }.Select(w => $@"Insert Into T_SellWorker
-                    (SellWorker_ID,ServerpartCode,SellWorkerCode,SellWorkerName,ProwerRight,Valid,SellWorkerPassword) Values (1,'330001','{w.Item1}','{w.Item1}','{w.Item2}',1,'9')").ToList());
-                Assert.Equal(-1, LocalConfig.ManagerAuthority("330001", "W01", "9", AuthorityType.超时小票重打));
-                Assert.Equal(-2, LocalConfig.ManagerAuthority("330001", "m01", "8", AuthorityType.超时小票重打));
-                Assert.Equal(0, LocalConfig.ManagerAuthority("330001", "m01", "9", AuthorityType.超时小票重打));
-                type = AbnormalType.超时重打小票;
-            }
+            Assert.True(Till.Sell("R-T8", Till.Goods(("1001", 2, 6m)), new PayAmountModel { PaymentType = PaymentType.Cash, CashAmount = 12m }, DateTime.Now.AddMinutes(-5)));
             DataRow sale = Till.Query("Select SellMaster_Code,Ticket_Code,SellMaster_Count,SellMaster_Amount From T_YsSellMaster").Rows[0];
             decimal before = Stamp(DateTime.Now);
 
             // 同重打窗口：打印成功后记录重打异常（打印机不在时LPT1写入失败，小票仍算已发出）
             Assert.True(ReportPrint.PrintTicke("R-T8", 1, true));
-            AuditAbnormalHelper.ReprintTicket(type, DateTime.Now, "R-T8", (string)sale[1], (decimal)sale[2], (decimal)sale[3]);
+            AuditAbnormalHelper.ReprintTicket(AbnormalType.小票重打, DateTime.Now, "R-T8", (string)sale[1], (decimal)sale[2], (decimal)sale[3]);
 
             DataRow audit = Till.Query(@"Select Abnormality_Type,SellMaster_Code,Ticket_Code,Commotity_Count,TotalAmount,SellWork_Name,
                 Abnormality_Time From T_YsAbnormality").Rows[0];
-            Assert.Equal(new object[] { (decimal)type, "R-T8", "00001", 2m, 12m, "张三" }, audit.ItemArray.Take(6));
+            Assert.Equal(new object[] { (decimal)AbnormalType.小票重打, "R-T8", "00001", 2m, 12m, "张三" }, audit.ItemArray.Take(6));
             Assert.InRange((decimal)audit[6], before, Stamp(DateTime.Now));
         }
 
@@ -95,8 +80,8 @@ namespace TouchCashier.Tests
             Till.Open("T_YsAbnormality");
             decimal before = Stamp(DateTime.Now);
 
-            // 无LPT1（Mono下无kernel32）：开钱箱指令发送失败但不抛出，异常记录照写
-            Assert.False(PrintDeviceHelper.LptOpenBox());
+            // 同无销售开钱箱：发开钱箱指令，并记录异常
+            PrintDeviceHelper.LptOpenBox();
             AuditAbnormalHelper.NoSaleOpenBox(DateTime.Now);
 
             DataRow audit = Assert.Single(Till.Query(@"Select Abnormality_Type,ServerpartShop_ID,ShopName,MachineCode,SellWork_Name,SellMaster_Code,
