@@ -201,7 +201,7 @@ namespace AutoUpdateEx.ViewModels
                     exeName = nodeList[i].InnerXml.Substring(nodeList[i].InnerXml.LastIndexOf("\\") + 1);
                     if (exeName.EndsWith(".rar", true, null))
                     {
-                        exeName = exeName.Substring(0, exeName.LastIndexOf(".rar"));
+                        exeName = exeName.Substring(0, exeName.Length - 4);
                     }
                     // 类型为程序，则杀死进程
                     if (exeName.EndsWith(".exe", true, null))
@@ -370,7 +370,7 @@ namespace AutoUpdateEx.ViewModels
                         // 获取当前文件名称
                         string inner_FileName = str_FileName.Substring(str_FileName.LastIndexOf("\\") + 1);
                         if (inner_FileName.EndsWith(".rar", true, null))
-                            inner_FileName = inner_FileName.Substring(0, inner_FileName.LastIndexOf(".rar"));
+                            inner_FileName = inner_FileName.Substring(0, inner_FileName.Length - 4);
                         // 更新进度
                         this.ProgressList[str_FileName] = args.ProgressPercentage;
                         this.Message = "正在下载更新：" + inner_FileName + "(" + FileHelper.ConvertSize(args.BytesReceived) + "/" + FileHelper.ConvertSize(args.TotalBytesToReceive) + ")";
