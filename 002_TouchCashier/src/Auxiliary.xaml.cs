@@ -303,6 +303,12 @@ namespace TouchCashier
                     LoggerHelper.WriteLogger("激活SDK失败,请先检查依赖环境及SDK的平台、版本是否正确!");
                 }
             }
+            finally
+            {
+                Marshal.FreeHGlobal(pMem);
+                Marshal.FreeHGlobal(pWorkMem);
+                Marshal.FreeHGlobal(pWorkMemVideo);
+            }
 
         // This line is skipped after the early returns above, but it still runs after the catch
         // block has logged a failure.
@@ -403,9 +409,12 @@ namespace TouchCashier
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url); //向服务器请求数据  
                 WebResponse webResponse = httpWebRequest.GetResponse();//一次请求响应过程  
 
-                System.Drawing.Image image = System.Drawing.Image.FromStream(webResponse.GetResponseStream());//获取响应正文，WebReques，返回Stream流的数据  
-
-                Bitmap myLoadBmp = new Bitmap(image);
+                Bitmap myLoadBmp;
+                using (webResponse)
+                using (System.Drawing.Image image = System.Drawing.Image.FromStream(webResponse.GetResponseStream()))//获取响应正文，WebReques，返回Stream流的数据  
+                {
+                    myLoadBmp = new Bitmap(image);
+                }
                 Bitmap myCopyBmp = new Bitmap(myLoadBmp.Width, myLoadBmp.Height);
                 // Each pixel is rebuilt from R, G and B only, so the copy is fully opaque and any
                 // transparency is dropped.
@@ -520,11 +529,27 @@ namespace TouchCashier
         }
         public void FaceInfo(string Mess, Bitmap bitmap)
         {
-            ImgBack.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                            bitmap.GetHbitmap(),
-                            IntPtr.Zero,
-                            Int32Rect.Empty,
-                            BitmapSizeOptions.FromEmptyOptions());
+            ImgBack.Source = CreateSourceFromBitmap(bitmap);
+        }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
+        private static BitmapSource CreateSourceFromBitmap(Bitmap bitmap)
+        {
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                    hBitmap,
+                    IntPtr.Zero,
+                    Int32Rect.Empty,
+                    BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
         /// <summary>
         /// 轮播广告释放
@@ -775,11 +800,7 @@ namespace TouchCashier
         {
             if (bitmapImage != null)
             {
-                QrCodeImage.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmapImage.GetHbitmap(),
-                    IntPtr.Zero,
-                    Int32Rect.Empty,
-                    BitmapSizeOptions.FromEmptyOptions());
+                QrCodeImage.Source = CreateSourceFromBitmap(bitmapImage);
             }
             else
             {
@@ -914,15 +935,18 @@ namespace TouchCashier
             catch (Exception ex)
             {
                 LoggerHelper.WriteLogger("人脸识别失败：" + ex.Message);
+                //关闭图片
+                bm.Dispose();
+                return;
             }
-            // This is reached after a normal finish and also after an exception was caught above.
-            // It is not reached on the early returns, so the timer keeps running and the next tick
+            // This is reached only after a normal finish.
+            // It is not reached on the early returns or after a caught exception, so the timer keeps running and the next tick
             // tries again with a new frame.
             FaceTimer.Stop();
             FaceMemoryStream = memoryStream;
             StudentModel student = new StudentModel();
             #endregion
-            gridVideo.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
+            gridVideo.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
                 try
                 {
@@ -947,11 +971,7 @@ namespace TouchCashier
                         txtFaceName.Text = student.Name ?? "游客";
                         txtFaceGender.Text = sGender;
                         txtFaceAge.Text = ageInfo.ageArray[0].ToString();
-                        imgCapFace.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                            bm.GetHbitmap(),
-                            IntPtr.Zero,
-                            Int32Rect.Empty,
-                            BitmapSizeOptions.FromEmptyOptions());
+                        imgCapFace.Source = CreateSourceFromBitmap(bm);
                         gridFaceMess.Visibility = Visibility.Visible;
                         imgCapFace.Visibility = Visibility.Visible;
                         gridVideo.Visibility = Visibility.Hidden;
@@ -1070,12 +1090,7 @@ namespace TouchCashier
                                     System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(portraitirmemo);
                                     // Dictionary.Add throws if the same video path appears twice
                                     // in the list.
-                                    DicPlayList.Add(videoPath, System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                   bitmap.GetHbitmap(),
-                                   IntPtr.Zero,
-                                   Int32Rect.Empty,
-                                   BitmapSizeOptions.FromEmptyOptions())
-                                   );
+                                    DicPlayList.Add(videoPath, CreateSourceFromBitmap(bitmap));
                                 }
                             }
                             else
