@@ -338,10 +338,11 @@ namespace TouchCashier
                 else
                 {
                     // The 银盛银联支付 channel has no probe host of its own, so the operator stored as
-                    // text in LocalConfig.MobilePayOperators is probed instead. Enum.Parse throws
-                    // if that text is not a member name. The throw lands in the catch of
-                    // NetWorkState's caller chain only if it is wrapped, and here it is not.
-                    MobileInternet((MobilePayOperators)Enum.Parse(typeof(MobilePayOperators), LocalConfig.MobilePayOperators));
+                    // text in LocalConfig.MobilePayOperators is probed instead, or the channel
+                    // itself when that text is not a member name.
+                    if (!Enum.TryParse(LocalConfig.MobilePayOperators, out MobilePayOperators payOperators))
+                        payOperators = LocalConfig.MobilePayChannel;
+                    MobileInternet(payOperators);
                 }
             }
 
@@ -553,17 +554,19 @@ namespace TouchCashier
             }
             else
             {
+                if (!Enum.TryParse(LocalConfig.MobilePayOperators, out MobilePayOperators payOperators))
+                    payOperators = LocalConfig.MobilePayChannel;
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (ThreadStart)delegate ()
                 {
                     this.TxtMobilePayOperators.Inlines.Clear();
-                    this.TxtMobilePayOperators.Inlines.Add(new Run(((MobilePayOperators)Enum.Parse(typeof(MobilePayOperators), LocalConfig.MobilePayOperators)).GetEnumDesc()));
+                    this.TxtMobilePayOperators.Inlines.Add(new Run(payOperators.GetEnumDesc()));
                     if (LocalConfig.MobilePayMerchantList.Count > 0)
                     {
                         this.TxtMobilePayOperators.Inlines.Add(new Run("　　切换通道[F5]") { Foreground = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#FF3CB371")) });
                     }
 
                 });
-                MobileInternet((MobilePayOperators)Enum.Parse(typeof(MobilePayOperators), LocalConfig.MobilePayOperators));
+                MobileInternet(payOperators);
             }
         }
 
