@@ -27,7 +27,7 @@ namespace TouchCashier.ChildWindow.Material
             {
                 // The LEFT JOIN also lists valid types with no ingredients, counted as 0, one row
                 // per type.
-                DataTable dtCommodityType = SyBaseHelper.QueryOdbc(@"SELECT A.COMMODITY_TYPE,COUNT(B.MATERIAL_ID) AS COUNT 
+                DataTable dtCommodityType = SyBaseHelper.QueryOdbc(@"SELECT A.COMMODITY_TYPE,COUNT(DISTINCT B.MATERIAL_ID) AS COUNT 
                 FROM T_COMMODITYEX A LEFT JOIN T_MATERIAL B ON A.COMMODITY_TYPE = B.COMMODITY_TYPE 
                 WHERE A.ISVALID = 1 GROUP BY A.COMMODITY_TYPE").Tables[0];
 
@@ -61,8 +61,14 @@ namespace TouchCashier.ChildWindow.Material
             if (this.ListOptional.Items.Count > 0)
             {
                 // Moves keyboard focus to the first category.
-                FrameworkElement element = this.ListOptional.ItemContainerGenerator.ContainerFromIndex(0) as FrameworkElement;
-                element.Focus();
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    FrameworkElement element = this.ListOptional.ItemContainerGenerator.ContainerFromIndex(0) as FrameworkElement;
+                    if (element != null)
+                    {
+                        element.Focus();
+                    }
+                }), System.Windows.Threading.DispatcherPriority.Loaded);
             }
         }
         #endregion
