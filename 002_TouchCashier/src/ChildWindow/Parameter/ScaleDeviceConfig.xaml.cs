@@ -68,6 +68,8 @@ namespace TouchCashier.ChildWindow.Parameter
         {
             if (e.Key == Key.Escape)
             {
+                if (ScaleSerialPort != null)
+                    ScaleSerialPort.ClosePort();
                 this.DialogResult = false;
                 this.Close();
             }
@@ -141,6 +143,8 @@ namespace TouchCashier.ChildWindow.Parameter
         }
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
+            if (ScaleSerialPort != null)
+                ScaleSerialPort.ClosePort();
             this.DialogResult = false;
             this.Close();
         }
