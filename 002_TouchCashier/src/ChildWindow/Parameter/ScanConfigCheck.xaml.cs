@@ -283,10 +283,18 @@ namespace TouchCashier.ChildWindow.Parameter
         {
             if (e.Key == Key.Enter)
             {
-                // Enter in the box does the same check and save as the confirm button, but it does
-                // not build the natural-day account for the old shop first.
+                // Enter in the box does the same check and save as the confirm button, including
+                // building the natural-day account for the old shop first.
                 if ((sender as TextBox).Text == QRCodeConfigInfo.CheckCode)
                 {
+                    if (!string.IsNullOrWhiteSpace(LocalConfig.Code_ServerPart) &&
+                        !string.IsNullOrWhiteSpace(LocalConfig.Code_Shop) &&
+                        !string.IsNullOrWhiteSpace(LocalConfig.Code_Machine))
+                    {
+                        string errorMsg = "开始生成原门店当天自然日对账数据\r\n";
+                        ReportQuery.NaturalDayAccount(DateTime.Today, ref errorMsg);
+                        LoggerHelper.WriteLogger(errorMsg);
+                    }
                     QRConfigCheckSave();
                     CloseTimer.Start();
                 }
