@@ -649,6 +649,10 @@ namespace TouchCashier.ChildWindow.Payment
                                 PayMemberHelper.CreateOrUpdateCouponRecord(CouponOrderCode, CouponResultobject.ConsumptionRecordId, 1, 9000, CouponResultobject);
                                 LoggerHelper.WriteLogger($"移动支付日志_{DateTime.Today:yyyy-MM-dd}.log", $"【{DateTime.Now:HH:mm:ss:fff}】收银员[{LocalConfig.Code_SellWorker}]{LocalConfig.Name_SellWorker}选择了退回已使用的电子优惠券。");
                             }
+                            if (IsCancelPay)
+                            {
+                                PayMemberHelper.MemberCancelPay(CouponOrderCode);
+                            }
                         }
                         DialogResult = false;
                         Close();
