@@ -67,7 +67,7 @@ namespace TouchCashier.ChildWindow.PosReport
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = true;
+            this.DialogResult = false;
             this.Close();
         }
     }
