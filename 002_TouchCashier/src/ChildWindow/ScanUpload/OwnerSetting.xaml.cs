@@ -113,6 +113,8 @@ namespace TouchCashier.ChildWindow.ScanUpload
                     {
                         // Both the in-memory field and the local config entry are set from the
                         // same selected value.
+                        if (cb_OwnerUnit.SelectedValue == null)
+                        { break; }
                         LocalConfig.OwnerUnit_ID = cb_OwnerUnit.SelectedValue.ToString();
                         LocalConfig.UpdateLocalConfig("OwnerUnit_ID", cb_OwnerUnit.SelectedValue.ToString());
 
