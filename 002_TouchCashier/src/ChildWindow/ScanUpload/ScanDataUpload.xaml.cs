@@ -171,6 +171,10 @@ namespace TouchCashier.ChildWindow.ScanUpload
 
         private void ButtonEnter_Click(object sender, RoutedEventArgs e)
         {
+            if ((QRCodeThread != null && QRCodeThread.IsAlive) || ScanIcons.Count == 0)
+            {
+                return;
+            }
             if (ScanIcons.Count > 0 && ScanIndex < ScanIcons.Count - 1)
             {
                 MessageWarningMain messageWarning = new MessageWarningMain(true, "确认当前二维码已扫描上传，继续扫描下一个？")
