@@ -357,7 +357,7 @@ namespace TouchCashier
                 }
             }
             //2.是否超过限额
-            else if (txtMoney > 100000)
+            if (txtMoney > 100000)
             {
                 GetValue(TxtMessage, "缴款金额异常,请重新输入!", "#FF0000");
                 return false;
