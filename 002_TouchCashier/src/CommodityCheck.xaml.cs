@@ -94,7 +94,7 @@ namespace TouchCashier
                 if (txt_code.Text != "")
                 {
                     string[] codesingle = txt_code.Text.Split(',');
-                    if (codesingle.Length > 2)
+                    if (codesingle.Length >= 2)
                     {
                         string barcode = codesingle[0].ToString();
                         string count = codesingle[1].ToString();
