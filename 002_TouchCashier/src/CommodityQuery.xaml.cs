@@ -51,8 +51,10 @@ namespace TouchCashier
 
             this.GoodsRows = dataTable.NewRow();
 
-            // Kept trimmed and upper-cased; the lookup in Window_Loaded uses InputString instead.
+            // Kept trimmed and upper-cased; the lookup in Window_Loaded uses InputString, set from the trimmed barcode.
             this.BarCode = barCode.Trim().ToUpper();
+
+            this.InputString = barCode.Trim();
 
             this.UpType = upType;
         }
@@ -79,8 +81,8 @@ namespace TouchCashier
             try
             {
                 // Matches valid products whose code, barcode or short code contains the input as a
-                // substring, case-sensitive. This constructor leaves InputString null, which makes
-                // Contains throw and lands in the catch with an empty grid.
+                // substring, case-sensitive. A null InputString makes Contains throw and lands in
+                // the catch with an empty grid.
                 List<CommodityModel> CommodityList = LocalConfig.List_Commodity.FindAll(p => p.IsValid == 1 && (p.Commodity_Code.Contains(InputString) || p.Commodity_Barcode.Contains(InputString) || p.Commodity_En.Contains(InputString)));
 
                 // With no hit or a single hit the dialog closes during Loaded, so the caller gets
