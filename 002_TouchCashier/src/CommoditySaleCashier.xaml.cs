@@ -181,14 +181,14 @@ namespace TouchCashier
                 if (LocalConfig.Date_LastEndAccount == DateTime.MinValue)
                 {
                     // Single quotes are doubled so that codes containing a quote stay inside the
-                    // SQL string literals. Rows are sorted by EndDate ascending, so Rows[0] is the
-                    // earliest day-end before now.
+                    // SQL string literals. Rows are sorted by EndDate descending, so Rows[0] is the
+                    // latest day-end before now.
                     DataTable _DataTable = SyBaseHelper.QueryOdbc(@"Select EndDate From T_Endaccount_New
                         Where ServerpartCode = '" + (LocalConfig.Code_ServerPart ?? "").Replace("'", "''") + @"' And 
                             SHOPCODE = '" + (LocalConfig.Code_Shop ?? "").Replace("'", "''") + @"' And 
                             MACHINECODE = '" + (LocalConfig.Code_Machine ?? "").Replace("'", "''") + @"' And 
                             EndDate < Now() And Endaccount_Type = 1
-                        Order By EndDate").Tables[0];
+                        Order By EndDate Desc").Tables[0];
                     if (_DataTable.Rows.Count > 0)
                     {
                         LocalConfig.Date_LastEndAccount = (DateTime)_DataTable.Rows[0]["EndDate"];
@@ -746,7 +746,7 @@ namespace TouchCashier
                     var _ChoseDetailed = new CommodityChoseDetailed
                         (_CommodityRow["commodity_name"].ToString(), "数量修改"
                         , (decimal)_CommodityRow["actualprice"], ((decimal)_CommodityRow["count"]).ToString("F2")
-                        , (decimal)_CommodityRow["METERINGMETHOD"] == 0, false, true)
+                        , !string.IsNullOrWhiteSpace(_CommodityRow["METERINGMETHOD"].ToString()) && (decimal)_CommodityRow["METERINGMETHOD"] == 0, false, true)
                     { Owner = this };
                     _ChoseDetailed.ShowDialog();
                     if (_ChoseDetailed.DialogResult == true)
