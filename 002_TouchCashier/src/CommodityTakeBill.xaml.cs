@@ -164,10 +164,11 @@ namespace TouchCashier
             CommodityTables = dv.Table;
             try
             {
-                // The suspended sale is found by its timestamp alone. If the delete throws,
-                // DialogResult stays unset and the window stays open, but CommodityTables has
-                // already been assigned.
-                PublicStore.SyBaseHelper.ExecuteSqlTran(string.Format("Delete From T_SellData_Bak Where SellData_Date = DateTime('{0}')", SelldataDate));
+                // The suspended sale is found by its timestamp for this server part, shop and
+                // machine. If the delete throws, DialogResult stays unset and the window stays
+                // open, but CommodityTables has already been assigned.
+                PublicStore.SyBaseHelper.ExecuteSqlTran(string.Format("Delete From T_SellData_Bak Where ServerpartCode = '{0}' And ShopCode = '{1}' And MachineCode = '{2}' And SellData_Date = DateTime('{3}')",
+                    SqlLiteral(LocalConfig.Code_ServerPart), SqlLiteral(LocalConfig.Code_Shop), SqlLiteral(LocalConfig.Code_Machine), SelldataDate));
             }
             catch
             { return; }
