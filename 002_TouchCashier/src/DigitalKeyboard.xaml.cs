@@ -106,7 +106,7 @@ namespace TouchCashier
                         addNumkeyINput(110);
                         break;
                   case "Tab":
-                        addNumkeyINput(126);
+                        addNumkeyINput(9);
                         break;
                     default:
                         break;
