@@ -84,7 +84,7 @@ namespace TouchCashier
                         // The server name passed with -n is the machine's host name, so it differs
                         // from till to till.
                         string str_arg = " -os 10240k -m -c 8m -q -n " + System.Net.Dns.GetHostName();
-                        System.Diagnostics.Process.Start(str_dbsrv_Path, str_dbsrvdb_Path + str_arg);
+                        System.Diagnostics.Process.Start(str_dbsrv_Path, "\"" + str_dbsrvdb_Path + "\"" + str_arg);
                     }
                     catch
                     {
@@ -366,6 +366,8 @@ namespace TouchCashier
                         DisplayMessageToMain(TxtMessage, str_Result2, "#FF0000");
                         MessageWarningMain mg = new MessageWarningMain(false, str_Result2 + "\r\n" + str_Result) { Owner = this };
                         mg.ShowDialog();
+                        Grid_User.Visibility = Visibility.Visible;
+                        GridLoad.Visibility = Visibility.Hidden;
                         Name.IsEnabled = true;
                         TxtUserName.Focus();
                         TxtUserName.SelectAll();
