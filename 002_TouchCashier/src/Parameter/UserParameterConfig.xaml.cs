@@ -842,10 +842,9 @@ namespace TouchCashier.Parameter
         private void ScaleSetButton_Click(object sender, RoutedEventArgs e)
         {
             #region 断开电子秤连接
-            // The port is closed before the settings dialog opens and is reopened only when the
-            // dialog returns true. A cancelled dialog leaves the scale disconnected while IsScale
-            // and the switch keep their earlier values. Unlike the toggle, an exception from
-            // ClosePort here is not caught.
+            // The port is closed before the settings dialog opens and is reopened when the
+            // dialog returns true, or when it is cancelled while IsScale is on, using the earlier
+            // settings. Unlike the toggle, an exception from ClosePort here is not caught.
             if (LocalConfig.ScaleSerialClass != null)
             {
                 LocalConfig.ScaleSerialClass.ClosePort();
@@ -871,6 +870,13 @@ namespace TouchCashier.Parameter
                     this.btnScaleState.Template = this.Resources["SwitchOpenTemplate"] as ControlTemplate;
                     LocalConfig.UpdateLocalConfig("ScaleState", "1");
                     LocalConfig.IsScale = true;
+                }
+            }
+            else if (LocalConfig.IsScale == true)
+            {
+                if (LocalConfig.ScaleInitialize() == false)
+                {
+                    GridMessageShow("电子秤初始化连接失败!", true, 5);
                 }
             }
         }
