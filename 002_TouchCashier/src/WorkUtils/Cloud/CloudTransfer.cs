@@ -156,7 +156,7 @@ namespace TouchCashier.WorkUtils.Cloud
                             CASHIER_CODE,CASHIER_NAME,ONLINEBILL_STATE,CIGARETTE_STATE,
                             PROMOTION_STATE,AUDIT_STATE
                         FROM T_ENDACCOUNT_NEW
-                        WHERE ISNULL(TRANSFER_STATE,0) = 0 AND ENDDATE IS NOT NULL
+                        WHERE ISNULL(TRANSFER_STATE,0) IN (0,2) AND ENDDATE IS NOT NULL
                         ORDER BY ENDACCOUNT_ID";
                 // The table is turned into JSON and read back so that columns map onto
                 // EndaccountModel by name. Only finished bills (ENDDATE set) that are not yet sent
@@ -2018,7 +2018,7 @@ namespace TouchCashier.WorkUtils.Cloud
             {
                 // Asks for up to 1000 entries for today. The casts and int.Parse throw if the shop
                 // info is missing or BusinessType is not numeric, and the catch below logs that.
-                var parameter = new { number = 1000, serverPartShopID = (int)LocalConfig.ShopInfo.Serverpart_ID, 
+                var parameter = new { number = 1000, serverPartShopID = (int)LocalConfig.ShopInfo.ServerpartShop_ID, 
                     businessType = int.Parse(LocalConfig.ShopInfo.BusinessType) ,
                         operateDate=DateTime.Today.ToString("yyyy/MM/dd")};
                 // The shared list is replaced even when the cloud fails, because a non-100 result
