@@ -1372,7 +1372,7 @@ namespace TouchCashier.WorkUtils
                     isu += createCode[i] - '0';
                 }
             }
-            isu %= 10; return createCode + (10 - isu).ToString();
+            isu %= 10; return createCode + ((10 - isu) % 10).ToString();
         }
         public static int CreateNextSequence(string tableName, string seqColumns, string whereSql = "1=1")
         {
