@@ -159,12 +159,15 @@ namespace TouchCashier.WorkUtils.Pay
                         LocalConfig.StateCurrent.MobilePay += paymentInfo.CashAmount;
                     }
 
-                    // MobilePayAmount is added to Alipay, Wechat and UnionPay alike, whatever the
-                    // payment type. For example, a sale with 5 of mobile pay raises each of the
-                    // three totals by 5 and MobilePay by 5 as well.
-                    LocalConfig.StateCurrent.Alipay += paymentInfo.MobilePayAmount;
-                    LocalConfig.StateCurrent.Wechat += paymentInfo.MobilePayAmount;
-                    LocalConfig.StateCurrent.UnionPay += paymentInfo.MobilePayAmount;
+                    // MobilePayAmount, the mobile part of a split payment, is added to the channel
+                    // total of its MobilePayType. For example, 5 paid by WeChat after some cash
+                    // raises the WeChat total by 5 and MobilePay by 5 as well.
+                    if (paymentInfo.MobilePayType == Enumeration.PaymentType.Alipay)
+                        LocalConfig.StateCurrent.Alipay += paymentInfo.MobilePayAmount;
+                    else if (paymentInfo.MobilePayType == Enumeration.PaymentType.Wechat)
+                        LocalConfig.StateCurrent.Wechat += paymentInfo.MobilePayAmount;
+                    else if (paymentInfo.MobilePayType == Enumeration.PaymentType.Unionpay)
+                        LocalConfig.StateCurrent.UnionPay += paymentInfo.MobilePayAmount;
                     LocalConfig.StateCurrent.MobilePay += paymentInfo.MobilePayAmount;
                 }
 
