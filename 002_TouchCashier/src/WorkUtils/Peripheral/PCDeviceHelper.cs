@@ -13,9 +13,9 @@ namespace TouchCashier.WorkUtils.Peripheral
     class PCDeviceHelper
     {
         /// <summary>
-        /// Declared with Unicode while WinExec takes an ANSI string.
+        /// Declared with ANSI, as WinExec takes an ANSI string.
         /// </summary>
-        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, EntryPoint = "WinExec")]
+        [DllImport("kernel32.dll", CharSet = CharSet.Ansi, EntryPoint = "WinExec")]
         public static extern int WinExec(string exeName, int operType);
 
         /// <summary>
@@ -175,8 +175,8 @@ namespace TouchCashier.WorkUtils.Peripheral
             {
                 // WMI Disable and Enable need administrator rights; without them InvokeMethod may
                 // fail silently or throw, and both give false.
-                network.InvokeMethod("Disable", null);
-                return true;
+                object result = network.InvokeMethod("Disable", null);
+                return Convert.ToUInt32(result) == 0;
             }
             catch
             {
@@ -192,8 +192,8 @@ namespace TouchCashier.WorkUtils.Peripheral
         {
             try
             {
-                network.InvokeMethod("Enable", null);
-                return true;
+                object result = network.InvokeMethod("Enable", null);
+                return Convert.ToUInt32(result) == 0;
             }
             catch
             {
@@ -219,8 +219,8 @@ namespace TouchCashier.WorkUtils.Peripheral
 
                 startInfo.FileName = "cmd.exe";
 
-                // The separator after /C is a no-break space, not an ordinary space.
-                startInfo.Arguments = "/C\u00A0" + command;
+                // The separator after /C is an ordinary space.
+                startInfo.Arguments = "/C " + command;
                 //不显示推出提示信息
                 startInfo.UseShellExecute = false;
 
