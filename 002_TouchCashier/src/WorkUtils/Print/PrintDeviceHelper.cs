@@ -271,8 +271,8 @@ namespace TouchCashier.WorkUtils.Print
                 // past the code.
                 byte[] buf2 = { 27, 50, 10, 10, 10, 10 };
                 WriteFile(ptr.ToInt32(), buf2, buf2.Length, ref bytesWritten, ref ovlCommon);
-                // The handle is closed here and again when the SafeFileHandle is disposed.
-                CloseHandle(ptr.ToInt32());
+                // The handle is closed here through the SafeFileHandle, so disposal does not close it again.
+                fileHandle.Close();
 
                 return true;
             }
