@@ -366,8 +366,8 @@ namespace TouchCashier.WorkUtils.ReportFrom
 
             Object objectSum = table_PersonSell.Compute("Sum(Contribution_Amount)", "");
             // Compute gives DBNull rather than null for an empty table, so an empty shift list
-            // reaches this cast.
-            if (objectSum != null) dec_TotalContribution = (decimal)objectSum;
+            // keeps the total at 0.
+            if (objectSum != null && objectSum != DBNull.Value) dec_TotalContribution = (decimal)objectSum;
 
             #region ------------统计账期金额数据
             //获取账期统计SQL
@@ -686,7 +686,7 @@ namespace TouchCashier.WorkUtils.ReportFrom
 
             DataTable table_PersonSell = SyBaseHelper.QueryOdbc(str_Sql).Tables[0];
             Object objectSum = table_PersonSell.Compute("Sum(Contribution_Amount)", "");
-            if (objectSum != null) dec_TotalContribution = (decimal)objectSum;
+            if (objectSum != null && objectSum != DBNull.Value) dec_TotalContribution = (decimal)objectSum;
 
             DataRow[] dataRows = table_PersonSell.Select("EndDate Is Null");
             // No open shift means there is nothing to close, and this counts as success.
