@@ -36,6 +36,7 @@ namespace TouchCashier.WorkUtils.Sales
             DataTable _SaleMaster = OrderOnline.GetSaleBill(serverPartCode, shopCode, (int)EnumOrderState.Confirm,
                 startTime, endTime);
             #endregion
+            DateTime _LastDate = DateTime.MinValue;
             for (int i = 0; i < _SaleMaster.Rows.Count; i++)
             {
                 // Progress is reported before each bill is handled. For example, with 4 bills the
@@ -102,7 +103,14 @@ namespace TouchCashier.WorkUtils.Sales
                 // The sale ID is the server part code, then the shop code, then the machine code
                 // left-padded with zeros to 4 characters, then the time to the second. For
                 // example, machine "7" becomes "0007", followed by 14 time digits. The invariant
-                // format keeps the digits culture-neutral.
+                // format keeps the digits culture-neutral. A bill handled in the same second as the
+                // one before waits for the next second, so every sale gets its own ID.
+                while (_Date.ToString("yyyyMMddHHmmss") == _LastDate.ToString("yyyyMMddHHmmss"))
+                {
+                    System.Threading.Thread.Sleep(100);
+                    _Date = DateTime.Now;
+                }
+                _LastDate = _Date;
                 string _ScID = LocalConfig.Code_ServerPart + LocalConfig.Code_Shop +
                                LocalConfig.Code_Machine.PadLeft(4, '0') +
                                _Date.ToString("yyyyMMddHHmmss",
