@@ -28,6 +28,8 @@ namespace TouchCashier.WorkUtils.ZipFile {
         private static readonly string ZipFileDirectory = "ZipFile";
         private static readonly string EndDataFileDirectory = "EndDataFile";
         private static readonly string LogFileDirectory = "LogFile";
+        private static String pendingAbnormalityUpdate;
+        private static String pendingDetailUpdate;
 
         /// <summary>
         /// 生成当日日志文件压缩包
@@ -143,6 +145,13 @@ namespace TouchCashier.WorkUtils.ZipFile {
                         VALUES ('{Guid.NewGuid().ToString("N")}','{SqlValue(zipFileName)}',
                             DATETIME('{DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss")}'),0)");
 
+                    if (pendingAbnormalityUpdate != null) {
+                        SyBaseHelper.ExecuteSqlTran(pendingAbnormalityUpdate);
+                    }
+                    if (pendingDetailUpdate != null) {
+                        SyBaseHelper.ExecuteSqlTran(pendingDetailUpdate);
+                    }
+
                     FileHelper.DeleteDir(workDirectory, false);
 
                     messageLog += "异常稽核数据压缩包生成成功。\r\n";
@@ -164,6 +173,8 @@ namespace TouchCashier.WorkUtils.ZipFile {
         private static Boolean CreateYsAbnormalityFile(String saveDirectory, String endAccountCode,
             DateTime startTime, DateTime endTime, ref string messageLog) {
             try {
+                pendingAbnormalityUpdate = null;
+                pendingDetailUpdate = null;
                 String querySql = $@"Select  Abnormality_Code,Serverpart_ID,Serverpart_Name,
                         ServerpartShop_ID,ShopName,MachineCode,SellWork_Name,Abnormality_Time,
                         Abnormality_Type,Ticket_Code,Commotity_Count,TotalAmount,Abnormality_Desc,
@@ -181,12 +192,10 @@ namespace TouchCashier.WorkUtils.ZipFile {
                     #endregion
 
                     #region 更新传输状态
-                    // Rows are marked as sent once the file is written, before the zip exists or
-                    // any upload. If packing or the insert fails later, these rows are not
-                    // selected again.
-                    SyBaseHelper.ExecuteSqlTran($@"Update T_YsAbnormality Set Transfer_State = 1
-                        Where Abnormality_Time >= {startTime.ToString("yyyyMMddHHmmss")} And 
-                            Abnormality_Time <= {endTime.ToString("yyyyMMddHHmmss")} And Transfer_State = -1");
+                    // The rows written to the file are marked as sent only after the archive is
+                    // registered in T_DATAFILEUPLOAD.
+                    pendingAbnormalityUpdate = $@"Update T_YsAbnormality Set Transfer_State = 1
+                        Where Transfer_State = -1 And Abnormality_Code In ({CodeList(dt, "Abnormality_Code")})";
                     #endregion
 
                     return CreateYsAbnormalityDetailFile(saveDirectory, endAccountCode, startTime, endTime, ref messageLog);
@@ -223,9 +232,8 @@ namespace TouchCashier.WorkUtils.ZipFile {
                     #endregion
 
                     #region 更新传输状态
-                    SyBaseHelper.ExecuteSqlTran($@"Update T_YsAbnormalityDetail Set Transfer_State = 1
-                        Where OperateDate >= {startTime.ToString("yyyyMMddHHmmss")} And 
-                            OperateDate <= {endTime.ToString("yyyyMMddHHmmss")} And Transfer_State = -1");
+                    pendingDetailUpdate = $@"Update T_YsAbnormalityDetail Set Transfer_State = 1
+                        Where Transfer_State = -1 And AbnormalityDetil_Code In ({CodeList(dt, "AbnormalityDetil_Code")})";
                     #endregion
 
                     return true;
@@ -255,6 +263,10 @@ namespace TouchCashier.WorkUtils.ZipFile {
 
         private static string SqlValue(object value) {
             return Convert.ToString(value).Replace("'", "''");
+        }
+
+        private static string CodeList(DataTable dt, string column) {
+            return string.Join(",", dt.Rows.Cast<DataRow>().Select(r => "'" + SqlValue(r[column]) + "'"));
         }
     }
 }
