@@ -42,9 +42,8 @@ namespace TouchCashier.WorkUtils.ZipFile
         public static Boolean CreateDataZipFile(DateTime startDate, DateTime endDate,
             ref string messageLog, Boolean RebuildData = false)
         {
-            // Starts as true, so a period whose file building returns false still reports success.
-            // Only an exception gives false.
-            Boolean executeStatus = true;
+            // Starts as false and becomes true only once the archive is packed and registered.
+            Boolean executeStatus = false;
             try
             {
                 //创建文件存储目录
@@ -199,7 +198,7 @@ namespace TouchCashier.WorkUtils.ZipFile
                     // sending the whole file into the catch branch.
                     Decimal totalAmount = (Decimal)dtYsSellMaster.Compute("Sum(SellMaster_Amount)", "");
                     // actAmount is not used in the file name or anywhere else.
-                    Decimal actAmount = (Decimal)dtYsSellMaster.Compute("Sum(SellMaster_Amount)", "SellMaster_State <> 0");
+                    Decimal actAmount = dtYsSellMaster.Compute("Sum(SellMaster_Amount)", "SellMaster_State <> 0") as Decimal? ?? 0;
 
                     #region 写入文件
                     // The name encodes the row count and total in cents rounded to a whole number.
@@ -277,11 +276,16 @@ namespace TouchCashier.WorkUtils.ZipFile
                         B.MachineCode = '{SqlValue(LocalConfig.Code_Machine)}' And 
                         B.MobilePay_Date >= {startTime.ToString("yyyyMMddHHmmss")} And 
                         B.MobilePay_Date <= {endTime.ToString("yyyyMMddHHmmss")}").Tables[0];
-                // Every mobile-pay item is added with no duplicate check, unlike the headers. A
-                // sale present in both T_YsSellDetails and T_YsMobilePay_Sell appears twice, and
-                // the amount in the file name counts it twice.
+                // A mobile-pay item is added only when its sale has no lines in T_YsSellDetails,
+                // so a sale recorded both ways appears once, as its detail rows.
+                System.Collections.Generic.HashSet<string> detailCodes = new System.Collections.Generic.HashSet<string>();
+                foreach (DataRow row in ysSellDetailsData.Rows) {
+                    detailCodes.Add(Convert.ToString(row["SellMaster_Code"]));
+                }
                 for (int i = 0; i < ysSellDetailsDataFill.Rows.Count; i++) {
-                    ysSellDetailsData.ImportRow(ysSellDetailsDataFill.Rows[i]);
+                    if (!detailCodes.Contains(Convert.ToString(ysSellDetailsDataFill.Rows[i]["SellMaster_Code"]))) {
+                        ysSellDetailsData.ImportRow(ysSellDetailsDataFill.Rows[i]);
+                    }
                 }
 
                 if (ysSellDetailsData != null && ysSellDetailsData.Rows.Count > 0)
