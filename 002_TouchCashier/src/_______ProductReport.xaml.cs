@@ -204,6 +204,10 @@ namespace TouchCashier
                     Grid_Product.SelectionMode = DataGridSelectionMode.Single;
                     
                     Grid_Product.ItemsSource = dt.DefaultView;
+                    if (cbProductType.SelectedValue != null && cbProductType.SelectedValue.ToString() != "全部")
+                    {
+                        dt.DefaultView.RowFilter = "Commodity_Type = '" + cbProductType.SelectedValue.ToString().Replace("'", "''") + "'";
+                    }
                 }
                 else
                 {
