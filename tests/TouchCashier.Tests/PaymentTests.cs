@@ -143,6 +143,32 @@ namespace TouchCashier.Tests
         }
 
         [Fact]
+        public void NaturalDayZipHoldsEveryMobilePaymentOnce()
+        {
+            Till.Open("T_YsSellMaster", "T_YsSellDetails", "T_YsMobilePay", "T_YsMobilePay_Sell", "T_DataFileUpload");
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataFileUpload");
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            DateTime day = DateTime.Today.AddDays(-2);
+            // 前一天只有一笔未完成的移动支付（只在移动支付表）；当天一笔移动支付已保存为流水（两处都有）
+            Pending("P1", Till.Goods(("1001", 1, 12.5m)), day.AddHours(9), 12.5m);
+            DataTable goods = Till.Goods(("1002", 2, 3m));
+            Pending("P2", goods, day.AddDays(1).AddHours(9), 6m);
+            Assert.True(Till.Sell("P2", goods, new PayAmountModel { PaymentType = PaymentType.Wechat, CashAmount = 6m }, day.AddDays(1).AddHours(9)));
+            string log = "";
+
+            Assert.True(WorkUtils.ZipFile.ZipFileNaturalDayData.CreateDataZipFile(day, day.AddDays(1).AddSeconds(-1), ref log), log);
+            Assert.True(WorkUtils.ZipFile.ZipFileNaturalDayData.CreateDataZipFile(day.AddDays(1), day.AddDays(2).AddSeconds(-1), ref log), log);
+
+            string[] Entries(DateTime end)
+            {
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "ZipFile", "NaturalDay", $"3300010017{end:yyyyMMddHHmmss}.zip")))
+                    return zip.Entries.Select(e => e.Name).OrderBy(n => n).ToArray();
+            }
+            Assert.Equal(new[] { "T_YSSELLDETAILS_1_1250.txt", "T_YSSELLMASTER_1_1250.txt" }, Entries(day.AddDays(1).AddSeconds(-1)));
+            Assert.Equal(new[] { "T_YSSELLDETAILS_1_600.txt", "T_YSSELLMASTER_1_600.txt" }, Entries(day.AddDays(2).AddSeconds(-1)));
+        }
+
+        [Fact]
         public void MobilePaymentSetPaidIsSavedWithItsPaymentType()
         {
             Open();
