@@ -154,5 +154,25 @@ namespace TouchCashier.Tests
             Assert.Equal(new[] { "691001", "691002" }, Till.Query("Select Commodity_Barcode From T_YsSellDetails Order By LineNum").AsEnumerable().Select(r => r[0]));
             Assert.Equal(60m, Till.Query("Select SaleBill_State From T_SaleBill").Rows[0][0]);
         }
+
+        [Fact]
+        public void OnlineOrdersAcceptedTogetherBecomeSeparateSales()
+        {
+            Open();
+            var sqls = new List<string>();
+            for (int i = 1; i <= 2; i++)
+            {
+                sqls.Add($@"Insert Into T_SaleBill (SaleBill_ID,SaleBill_Code,SaleBill_Type,Serverpart_Code,ShopCode,Order_Date,Total_Count,Order_Amount,
+                    SaleBill_State,Coupon_Amount,Pay_Amount,Coupon_Send_ID,Channel_Type) 
+                    Values ({i},'WX00{i}',6000,'330001','001','{DateTime.Now.AddMinutes(-5):yyyy-MM-dd HH:mm:ss}',1,10,1,0,10,0,1)");
+                sqls.Add($@"Insert Into T_SaleDetail (SaleDetail_ID,SaleBill_ID,Commodity_Code,Commodity_Name,Commodity_Barcode,Order_Count,Average_Price,Discount_Amount,Order_Amount) 
+                    Values ({i},{i},'1001','咖啡','691001',1,10,0,10)");
+            }
+            SyBaseHelper.ExecuteSqlTran(sqls);
+
+            Assert.True(OrderOnline.OnlineOrderCheck("127.0.0.1", Till.FreePort().ToString(), "330001", "001", "7", "330000", DateTime.Today.AddDays(-1), DateTime.Now.AddMinutes(1), p => { }));
+
+            Assert.Equal(new[] { "WX001", "WX002" }, Till.Query("Select Merchant_Order From T_YsSellMaster Order By Merchant_Order").AsEnumerable().Select(r => r[0]));
+        }
     }
 }
