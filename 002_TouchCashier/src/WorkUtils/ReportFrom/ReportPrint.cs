@@ -1152,7 +1152,7 @@ namespace TouchCashier.WorkUtils.ReportFrom {
 
                 #region 合并小票
                 if (LocalConfig.IsOverlayTicket) {
-                    var detailDtToList = detailDt.AsEnumerable().GroupBy(t => new w<string, string, decimal>(t.Field<string>("Commodity_Code"), t.Field<string>("Commodity_Name"), t.Field<decimal>("SellDetails_Price"))).Select(m => new z<string, string, decimal, decimal, decimal>(m.Key.t1, m.Key.t2, m.Key.t3, m.Sum(n => n.Field<decimal>("SellDetails_Count")), m.Sum(n => n.Field<decimal>("SellDetails_Amount"))));
+                    var detailDtToList = detailDt.AsEnumerable().GroupBy(t => new { t1 = t.Field<string>("Commodity_Code"), t2 = t.Field<string>("Commodity_Name"), t3 = t.Field<decimal>("SellDetails_Price") }).Select(m => new { code = m.Key.t1, goodsname = m.Key.t2, retailprice = m.Key.t3, count = m.Sum(n => n.Field<decimal>("SellDetails_Count")), price = m.Sum(n => n.Field<decimal>("SellDetails_Amount")) });
                     if (detailDtToList.ToList().Count > 0) {
                         detailDtToList.OrderBy(p => p.code).ToList().ForEach(q => {
                             list_PrintData.Add(q.goodsname);
