@@ -535,7 +535,7 @@ namespace TouchCashier
         [DllImport("gdi32.dll")]
         private static extern bool DeleteObject(IntPtr hObject);
 
-        private static BitmapSource CreateSourceFromBitmap(Bitmap bitmap)
+        internal static BitmapSource CreateSourceFromBitmap(Bitmap bitmap)
         {
             IntPtr hBitmap = bitmap.GetHbitmap();
             try

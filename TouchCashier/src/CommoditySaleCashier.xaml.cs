@@ -473,7 +473,7 @@ namespace TouchCashier
                     txtFaceGender.Text = _Auxiliary.FaceDetection.Gender == 1 ? "男" : "女";
                     txtFaceAge.Text = _Auxiliary.FaceDetection.Age.ToString("F0");
                     System.Drawing.Bitmap _FBitmap = new System.Drawing.Bitmap(_Auxiliary.FaceMemoryStream);
-                    imgCapFace.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(_FBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    imgCapFace.Source = Auxiliary.CreateSourceFromBitmap(_FBitmap);
                     gridFace.Visibility = Visibility.Visible;
                 }
             }

@@ -123,7 +123,7 @@ namespace TouchCashier.ChildWindow.MobilePayQuery
 
                     Load.Visibility = Visibility.Collapsed;
                     Loading.StopStoryboard();
-                    imgQrCode.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(_Bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    imgQrCode.Source = Auxiliary.CreateSourceFromBitmap(_Bitmap);
                 }));
             }
             else

@@ -571,7 +571,7 @@ namespace TouchCashier.ChildWindow.Parameter
                 string scanUrl = "http://device-scan.example/Scan/device.html?mac=" + HttpUtility.UrlEncode(LocalConfig.MacAddress) +
                     "&sn=" + HttpUtility.UrlEncode(LocalConfig.SerialNo) + string.Format("&camera={0}&print={1}&cashbox={2}", isCameraOk, isPrintOk, isCashboxOk);
                 Bitmap bitmap = barcode.Write(scanUrl);
-                imgQrCode.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                imgQrCode.Source = Auxiliary.CreateSourceFromBitmap(bitmap);
                 imgQrCode.Visibility = Visibility.Visible;
                 (sender as Button).Visibility = Visibility.Collapsed;
 

@@ -13,7 +13,7 @@ namespace TouchCashier.ChildWindow.ScanUpload
         public ScanIcon(string time, string type, System.Drawing.Bitmap qrCode)
         {
             InitializeComponent();
-            imgQrCode.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(qrCode.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            imgQrCode.Source = Auxiliary.CreateSourceFromBitmap(qrCode);
             txtInfo.Text = "【" + type + "】" + time;
         }
     }
