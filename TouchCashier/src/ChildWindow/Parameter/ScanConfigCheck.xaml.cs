@@ -285,25 +285,7 @@ namespace TouchCashier.ChildWindow.Parameter
             {
                 // Enter in the box does the same check and save as the confirm button, including
                 // building the natural-day account for the old shop first.
-                if ((sender as TextBox).Text == QRCodeConfigInfo.CheckCode)
-                {
-                    if (!string.IsNullOrWhiteSpace(LocalConfig.Code_ServerPart) &&
-                        !string.IsNullOrWhiteSpace(LocalConfig.Code_Shop) &&
-                        !string.IsNullOrWhiteSpace(LocalConfig.Code_Machine))
-                    {
-                        string errorMsg = "开始生成原门店当天自然日对账数据\r\n";
-                        ReportQuery.NaturalDayAccount(DateTime.Today, ref errorMsg);
-                        LoggerHelper.WriteLogger(errorMsg);
-                    }
-                    QRConfigCheckSave();
-                    CloseTimer.Start();
-                }
-                else
-                {
-                    txt_Message.Text = "扫码配置确认码错误，请重新输入。";
-                    (sender as TextBox).Focus();
-                    (sender as TextBox).SelectAll();
-                }
+                EnterButton_Click(btn_Enter, null);
             }
         }
         /// <summary>
