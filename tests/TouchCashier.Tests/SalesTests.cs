@@ -198,6 +198,19 @@ namespace TouchCashier.Tests
         }
 
         [Fact]
+        public void QuantityChangeOfBundleItemKeepsBundleCount()
+        {
+            DataTable sale = Open();
+            Promote(2041, "6901|6903", "1|1", "6902", "5|1");
+            foreach (string barcode in new[] { "6901", "6903", "6901" }) Scan(sale, barcode);
+            DataRow row = Scan(sale, "6902");
+
+            // 搭配商品改为2份：只够2组，优惠(6-5)×2
+            SalesCommodity.ChangeData(2, 6m, row, sale, false);
+            Assert.Equal(32.35m, Total(sale));
+        }
+
+        [Fact]
         public void SpendGiftChosenAtCheckoutIsFreeUntilPaymentIsCancelled()
         {
             DataTable sale = Open();
@@ -227,6 +240,7 @@ namespace TouchCashier.Tests
         [InlineData(2011, "6901", "2", "6902", "1", "6902,6901,6901", 20)]
         [InlineData(2012, "6901", "2", "", "1", "6901,6901,6901", 20)]
         [InlineData(2013, "6901|6902", "2", "", "1", "6901,6902,6901", 16)]
+        [InlineData(2019, "6901", "20", "6902", "1", "6901,6901,6902,6901", 30)]
         [InlineData(2040, "6901", "1", "6902", "5|1", "6901,6902", 15)]
         [InlineData(2041, "6901|6903", "1|1", "6902", "5|1", "6901,6903,6902,6902", 22.35)]
         public void PromotionTypesPriceTheSale(int type, string main, string mainAmount, string auxiliary, string auxiliaryAmount, string scans, decimal total)

@@ -1255,6 +1255,7 @@ namespace TouchCashier.WorkUtils.Promotion
                     DataRow[] discountRows2 = goodsTable.Select("promotionid = '" + salesPromotion.Promotion_ID.ToString() + "' and commodity_barcode = '" + str_Barcode + "'");
                     if (discountRows2.Length > 0)
                     {
+                        discountAmount = (decimal)discountRows2[0]["discount_rate"];//已有赠送优惠行时保持先到商品的优惠金额
                         discountRows2[0]["discount_rate"] = discountAmount;
                         discountRows2[0]["price"] = (discountAmount * -1).ToString("F2");
                         discountRows2[0]["actualprice"] = (discountAmount * -1);
@@ -1482,11 +1483,12 @@ namespace TouchCashier.WorkUtils.Promotion
                         commodity_Count = goodsRows.Sum(p => p.Field<decimal>("Count"));
                     }
                     // The row being added is not yet in goodsTable, so its price and count are
-                    // folded in here explicitly. This happens even when isChangeCount is set.
+                    // folded in here explicitly. A changed or removed row is already counted (or
+                    // gone) in goodsTable, so its count is not added again.
                     if (auxItem.Key == goodsRow["commodity_barcode"].ToString())
                     {
                         commodity_RetailPrice = (decimal)goodsRow["commodity_retailprice"];
-                        commodity_Count += (decimal)goodsRow["Count"];
+                        commodity_Count += !isChangeCount ? (decimal)goodsRow["Count"] : 0;
                     }
                     // sumAmount adds one retail price per auxiliary barcode, not price × quantity.
                     // Example: B at 12 and C at 8 give 20 per bundle whatever the configured
