@@ -202,8 +202,8 @@ namespace TouchCashier.Tests
             LocalConfig.ShopInfo.BusinessType = "1000";
             var tasks = new[]
             {
-                new { AuditTask_ID = 11, AuditTask_StartDate = DateTime.Today.AddDays(-1), AuditTask_StartTime = 9, AuditTask_State = 1, Operate_Date = DateTime.Now },
-                new { AuditTask_ID = 12, AuditTask_StartDate = DateTime.Today, AuditTask_StartTime = 0, AuditTask_State = 1, Operate_Date = DateTime.Now }
+                new { AuditTask_ID = 11, AuditTask_StartDate = DateTime.Today.AddDays(-1), AuditTask_EndDate = (DateTime?)DateTime.Today, AuditTask_StartTime = 9, AuditTask_State = 1, Operate_Date = DateTime.Now },
+                new { AuditTask_ID = 12, AuditTask_StartDate = DateTime.Today, AuditTask_EndDate = (DateTime?)null, AuditTask_StartTime = 0, AuditTask_State = 1, Operate_Date = DateTime.Now }
             };
             string log = "", code;
             TestCloudServer.Request[] received;
@@ -215,6 +215,7 @@ namespace TouchCashier.Tests
                 : "{\"Result_Code\":100}"))
             {
                 Assert.True(CloudTransfer.IssueAuditTaskInfoToMachine(DateTime.MinValue, ref log), log);
+                Assert.Equal(new object[] { DateTime.Today, DBNull.Value }, Till.Query("Select AuditTasks_EndDate From T_AuditTasks Order By AuditTasks_ID").AsEnumerable().Select(r => r[0]));
                 Assert.True(AuditCheckHelper.CheckAuditWarning());
                 Assert.Equal(12, LocalConfig.ID_AuditTask);
                 // 立即处理：指令稽核，缴款与现金一致；完成后标记任务并上传稽核账单

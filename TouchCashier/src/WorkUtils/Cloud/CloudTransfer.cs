@@ -1199,7 +1199,7 @@ namespace TouchCashier.WorkUtils.Cloud
                 {
                     sqlList.Add(string.Format(@"Update T_AuditTasks 
                         Set AuditTasks_StartDate = DateTime('{0}'),
-                            AuditTasks_EndDate = DateTime('{1}'),
+                            AuditTasks_EndDate = {1},
                             AuditTasks_IsValid = {2},
                             StratTime = {3},
                             EndTime = {4},
@@ -1207,7 +1207,7 @@ namespace TouchCashier.WorkUtils.Cloud
                         Where AuditTasks_ID = {6} And 
                             ServerpartCode = {7} And 
                             BusinessType = '{8}'",
-                            auditTask[i].AuditTask_StartDate, auditTask[i].AuditTask_StartDate,
+                            auditTask[i].AuditTask_StartDate, (!auditTask[i].AuditTask_EndDate.HasValue ? "Null" : "DateTime('" + auditTask[i].AuditTask_EndDate.Value + "')"),
                             auditTask[i].AuditTask_State, auditTask[i].AuditTask_StartTime,
                             (!auditTask[i].AuditTask_EndTime.HasValue ? "Null" : auditTask[i].AuditTask_EndTime.Value.ToString()),
                             auditTask[i].Operate_Date, auditTask[i].AuditTask_ID,
@@ -1220,11 +1220,11 @@ namespace TouchCashier.WorkUtils.Cloud
                             BusinessType,AuditTasks_StartDate,AuditTasks_EndDate,StratTime,EndTime,
                             AuditTasks_Type,AuditTasks_IsValid,Operate_Date) 
                         Values({0},'{1}','{2}',
-                            DateTime('{3}'),DateTime('{4}'),
+                            DateTime('{3}'),{4},
                             {5},{6},2000,
                             {7},DateTime('{8}'))",
                             auditTask[i].AuditTask_ID, LocalConfig.Code_ServerPart, businessType,
-                            auditTask[i].AuditTask_StartDate, auditTask[i].AuditTask_StartDate,
+                            auditTask[i].AuditTask_StartDate, (!auditTask[i].AuditTask_EndDate.HasValue ? "Null" : "DateTime('" + auditTask[i].AuditTask_EndDate.Value + "')"),
                             auditTask[i].AuditTask_StartTime,
                             (!auditTask[i].AuditTask_EndTime.HasValue ? "Null" : auditTask[i].AuditTask_EndTime.Value.ToString()),
                             auditTask[i].AuditTask_State, auditTask[i].Operate_Date));
