@@ -112,7 +112,7 @@ namespace TouchCashier.Tests
             Open();
             var pay = new PayAmountModel { PaymentType = PaymentType.Cash, CashAmount = 20m, MobilePayType = PaymentType.Wechat, MobilePayAmount = 12.5m };
 
-            Assert.True(Till.Sell("S1", Till.Goods(("1001", 2, 6m), ("1002", 1, 20.5m)), pay, DateTime.Now));
+            Assert.True(Till.Sell("S1", Till.Goods(("1001", 2, 6m), ("1002", 1, 20.5m)), pay, DateTime.Now.AddSeconds(-1)));
 
             DataRow master = Till.Query(@"Select SellMaster_Type,Payment_Type,SellMaster_Count,SellMaster_Amount,Cash_Amount,Pay_Amount,
                 Payment_Group,SellMaster_Desc,Ticket_Code From T_YsSellMaster Where SellMaster_Code = 'S1'").Rows[0];
@@ -123,6 +123,10 @@ namespace TouchCashier.Tests
             Assert.Equal(20m, LocalConfig.StateCurrent.CashPay);
             Assert.Equal(12.5m, LocalConfig.StateCurrent.MobilePay);
             Assert.Equal(32.5m, LocalConfig.StateCurrent.FactAmount);
+            // 退款按小票号查找：无移动支付的交易按小票退
+            LocalConfig.Date_PersonsellStart = DateTime.Today;
+            Assert.Equal(ReturnType.TICKET, PayFlowHelper.RefundTypeCheck("00001", out string ticket));
+            Assert.Equal("00001", ticket);
         }
 
         [Fact]

@@ -224,9 +224,10 @@ namespace TouchCashier.WorkUtils.Pay
                     // an earlier day, and it ends at the current moment.
                     if (dateStart < DateTime.Today)
                         dateStart = DateTime.Today;
-                    string sql = @"Select SellMaster_Code,Ticket_Code,Merchant_Order,
-                            SellMaster_Amount,Cash_Amount,Payment_Type,Payment_Group,
-                            SellMaster_Desc From T_YsSellMaster
+                    string sql = @"Select SellMaster_Code,Ticket_Code,Merchant_Order,MobilePay_Code,
+                            SellMaster_Amount,Cash_Amount,Payment_Type,Payment_Group,SellMaster_Desc,
+                            IsNull((Select MobilePay_Amount From T_YsMobilePay Where T_YsMobilePay.MobilePay_Code = T_YsSellMaster.SellMaster_Code),0) As MobilePay 
+                        From T_YsSellMaster
                         Where ServerpartCode = '" + SqlText(LocalConfig.Code_ServerPart) + @"' And 
                             ShopCode = '" + SqlText(LocalConfig.Code_Shop) + @"' And 
                             MachineCode = '" + SqlText(LocalConfig.Code_Machine) + @"' And 
