@@ -203,7 +203,7 @@ namespace TouchCashier.WorkUtils.Sales
                                  i + 1, string.IsNullOrWhiteSpace(dataTable.Rows[i]["meteringmethod"].ToString()) ? "NULL" : dataTable.Rows[i]["meteringmethod"], SqlText(str_Code),
                                  SqlText(dataTable.Rows[i]["commodity_type"]), SqlText(dataTable.Rows[i]["commodity_symbol"]),
                                  dataTable.Rows[i]["memberprice"],
-                                 string.IsNullOrWhiteSpace(dataTable.Rows[i]["kitchenconfig_index"].ToString()) ? "NULL" : dataTable.Rows[i]["kitchenconfig_index"]);
+                                 string.IsNullOrWhiteSpace(dataTable.Rows[i]["kitchenindex"].ToString()) ? "NULL" : dataTable.Rows[i]["kitchenindex"]);
                         l_Sql.Add(sql);
                     }
                     // All inserts run in one transaction. The parked-order date and counter are
