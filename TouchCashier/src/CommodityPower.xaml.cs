@@ -51,6 +51,10 @@ namespace TouchCashier
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.F16)
+            {//屏幕键盘的清空键
+                this.TxtUserName.Text = "";
+            }
             if (e.Key == Key.Return)
             {
                 if (this.TxtUserName.Text == "")
@@ -70,6 +74,10 @@ namespace TouchCashier
         /// </summary>
         private void PasswordBox_KeyDown(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.F16)
+            {
+                this.TxtPwd.Password = "";
+            }
             if (e.Key == Key.Return)
             {
                 this.TxtPwd.IsEnabled = false;

@@ -40,6 +40,10 @@ namespace TouchCashier.ChildWindow.Parameter
         }
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.F16)
+            {//屏幕键盘的清空键
+                ((System.Windows.Controls.TextBox)sender).Text = "";
+            }
             if (e.Key == Key.Return)
             {
                 // Empty input keeps the dialog open, but whitespace alone is accepted as a serial
